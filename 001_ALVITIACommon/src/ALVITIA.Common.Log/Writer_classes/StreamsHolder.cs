@@ -1,0 +1,285 @@
+namespace ALVITIA.Common.Log.Writer
+{
+    using System;
+    using System.Text;
+    using System.Collections.Generic;
+    using System.IO;
+
+    /// <summary>
+    /// Хранит коллекцию открытых потоков записи - <see cref="SimpleWriter"/> и <see cref="ComplexWriter"/>.
+    /// Отвечает за очистку этой коллекции.
+    /// </summary>
+    internal class StreamsHolder : IDisposable
+    {
+        private static readonly Dictionary<string, BaseWriter> _streams = new Dictionary<string, BaseWriter>();
+        private const string Name = "Logger";
+        private const int FileEncodeing = 1251;
+        private const int LOG_CLOSE_INTERVAL = 60 * 30 * 1000;        // 30 минут
+        private const int LOG_CLOSE_ACTIVE_INTERVAL = 60 * 15 * 1000; // 15 минут
+        private const int LOG_MAXSIZE = 200; //200 MB
+        private static int _counter;
+
+        public StreamsHolder()
+        {
+            lock (_streams)
+            {
+                _counter++;
+            }
+        }
+
+        public void Dispose()
+        {
+            lock (_streams)
+            {
+                _counter--;
+                if (_counter == 0)
+                {
+                    CloseStreams(true);
+                    foreach (KeyValuePair<string, BaseWriter> kvp in _streams)
+                    {
+                        kvp.Value.Dispose();
+                    }
+                }
+                else
+                {
+                    CloseStreams(false);
+                }
+            }
+        }
+        private static bool IsStreamActive(string inFilePath)
+        {
+            System.DateTime lwt = new System.IO.FileInfo(inFilePath).LastWriteTime;
+            return (System.DateTime.Now - lwt).TotalMilliseconds < LOG_CLOSE_ACTIVE_INTERVAL;
+        }
+        public static void CloseInactiveStreams()
+        {
+            CloseStreams(false);
+        }
+
+        public static void CloseStreams(bool inIsCloseAll)
+        {
+            List<string> closedStreams = new List<string>();
+            lock (_streams)
+            {
+                foreach (KeyValuePair<string, BaseWriter> kvp in _streams)
+                {
+                    try
+                    {
+                        kvp.Value.Flush();
+                        if (inIsCloseAll || !IsStreamActive(kvp.Key))
+                        {
+                            closedStreams.Add(kvp.Key);
+                            kvp.Value.Close();
+                        }
+                    }
+                    catch (System.ObjectDisposedException)
+                    {
+                        closedStreams.Add(kvp.Key);
+                    }
+                    catch
+                    { }
+                }
+                for (int i = 0; i < closedStreams.Count; i++)
+                {
+                    _streams.Remove(closedStreams[i]);
+                }
+            }
+        }
+
+        private static bool IsMaxSize(string inFilepath)
+        {
+            try
+            {
+                System.IO.FileInfo fi = new System.IO.FileInfo(inFilepath);
+                long size = fi.Length;
+                return size >= LOG_MAXSIZE * 1048576;
+            }
+            catch (Exception)
+            { }
+            return false;
+        }
+
+        internal static bool CheckForMaxSize()
+        {
+            lock (_streams)
+            {
+                foreach (KeyValuePair<string, BaseWriter> file in _streams)
+                {
+                    if (System.IO.File.Exists(file.Key) && IsMaxSize(file.Key))
+                    {
+                        return true;
+                    }
+                }
+            }
+            return false;
+        }
+
+        internal static void FlushAllStreams()
+        {
+            lock (_streams)
+            {
+                var enumerator = _streams.GetEnumerator();
+                while (enumerator.MoveNext())
+                {
+                    try
+                    {
+                        var kvp = enumerator.Current;
+                        kvp.Value.Flush();
+                    }
+                    catch (Exception ex)
+                    {
+                        WriteToFileStream(Name, "FlushAllStreams", ex.Message);
+                    }
+                }
+            }
+        }
+
+        internal static void WriteToFileStream(object inSender, string inMethodName, string inData)
+        {
+            try
+            {
+                var key = SimpleWriter.GetKey(inSender);
+                GetWriter(typeof(SimpleWriter), key).WriteText(inSender, inMethodName, inData);
+            }
+            catch
+            { }
+        }
+
+        internal static BaseWriter GetWriter(Type writerType, string key)
+        {
+            BaseWriter writer;
+            if (_streams.TryGetValue(key, out writer))
+            {
+                return writer;
+            }
+
+            lock (_streams)
+            {
+                if (_streams.TryGetValue(key, out writer))
+                {
+                    return writer;
+                }
+
+                if (writerType == typeof(SimpleWriter))
+                {
+                    writer = new SimpleWriter(key, true, Encoding.GetEncoding(FileEncodeing), false);
+                }
+                else
+                if (writerType == typeof(ComplexWriter))
+                {
+                    writer = new ComplexWriter(key);
+                }
+                else
+                if (writerType == typeof(SystemLogWriter))
+                {
+                    writer = new SystemLogWriter();
+                }
+                else
+                if (writerType == typeof(ConsoleWriter))
+                {
+                    writer = new ConsoleWriter();
+                }
+                else
+                {
+                    throw new ArgumentException("Unknown writer of type " + writerType.FullName);
+                }
+                _streams.Add(key, new SyncronizedWriter(writer));
+            }
+            return writer;
+        }
+    }
+
+    internal class SyncronizedWriter : BaseWriter
+    {
+        private BaseWriter _writer;
+
+        public SyncronizedWriter(BaseWriter writer)
+        {
+            this._writer = writer;
+        }
+
+        public override void WriteText(object inSource, string inMethodName, string inInfo)
+        {
+            lock (_writer)
+            {
+                _writer.WriteText(inSource, inMethodName, inInfo);
+            }
+        }
+
+        protected override void WriteText(string InString)
+        {
+            // тут мы не попадем никогда
+        }
+
+        public override void WriteBinary(RecordType InOperationType, byte[] InBuffer)
+        {
+            lock (_writer)
+            {
+                _writer.WriteBinary(InOperationType, InBuffer);
+            }
+        }
+
+        public override void Flush()
+        {
+            lock (_writer)
+            {
+                _writer.Flush();
+            }
+        }
+
+        public override void Close()
+        {
+            lock (_writer)
+            {
+                _writer.Close();
+            }
+        }
+
+        public override void Dispose()
+        {
+            lock (_writer)
+            {
+                _writer.Dispose();
+            }
+        }
+    }
+
+    public class SystemLogWriter : BaseWriter
+    {
+        public override void WriteText(object Sender, string InMethodName, string InString)
+        {
+            if (!System.Diagnostics.EventLog.SourceExists(Sender.ToString()))
+            {
+                System.Diagnostics.EventLog.CreateEventSource(Sender.ToString(), Logger.SystemEventLogName);
+            }
+            System.Diagnostics.EventLog.WriteEntry(Sender.ToString(), string.Format("{0}: {1}", InMethodName, InString));
+        }
+
+        protected override void WriteText(string InString)
+        {
+            throw new System.NotSupportedException();
+        }
+
+        public override void WriteBinary(RecordType InDirection, byte[] InBuffer)
+        {
+            throw new System.NotSupportedException();
+        }
+
+        public override void Flush()
+        {
+        }
+
+        public override void Close()
+        {
+        }
+
+        public static string GetKey()
+        {
+            return "SystemLog";
+        }
+
+        public override void Dispose()
+        {
+        }
+    }
+}

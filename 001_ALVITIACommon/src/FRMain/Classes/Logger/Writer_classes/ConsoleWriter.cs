@@ -1,0 +1,40 @@
+namespace ALVITIA.Common.Log.Writer
+{
+    using System;
+
+    class ConsoleWriter : BaseWriter
+    {
+        public void WriteText(object Sender, string InMethodName, string InString)
+        {
+            //Arrow character bobs and interferes with display in c lintout.
+            base.WriteText(Sender, InMethodName, InString.Replace('\r', '·'));
+        }
+
+        protected override void WriteText(string InString)
+        {
+            Console.WriteLine(InString);
+        }
+
+        public override void WriteBinary(RecordType InDirection, byte[] InBuffer)
+        {
+            throw new System.NotSupportedException();
+        }
+
+        public override void Flush()
+        {
+        }
+
+        public override void Close()
+        {
+        }
+
+        public static string GetKey()
+        {
+            return "Console";
+        }
+
+        public override void Dispose()
+        {
+        }
+    }
+}

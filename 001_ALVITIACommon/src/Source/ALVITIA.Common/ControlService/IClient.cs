@@ -1,0 +1,11 @@
+using System.ServiceModel;
+
+namespace ALVITIA.Common.ControlService
+{
+    [ServiceContract]
+    public interface IClient
+    {
+        [OperationContract(IsOneWay = true)]
+        void ReceivedEvent(ControlMessage inMessage);
+    }
+}

@@ -1,0 +1,4 @@
+namespace ALVITIA.Common.ControlService
+{
+    public delegate void PostDelegate(ControlMessage inMessage);
+}

@@ -1,0 +1,10 @@
+using System;
+
+namespace ALVITIA.Common.Exceptions
+{
+    public interface IReportPartSource
+    {
+        String GetReportPart();
+        String ReportPartSourceName { get; }
+    }
+}

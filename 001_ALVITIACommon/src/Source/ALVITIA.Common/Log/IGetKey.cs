@@ -1,0 +1,9 @@
+using System;
+
+namespace ALVITIA.Common.Log
+{
+    public interface IGetKey
+    {
+        String GetKey();
+    }
+}

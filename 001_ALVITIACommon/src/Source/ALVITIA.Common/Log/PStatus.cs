@@ -1,0 +1,10 @@
+namespace ALVITIA.Common.Log
+{
+    public enum PStatus
+    {
+        Unknown,
+        Valid,
+        Attention,
+        Error
+    }
+}

@@ -1,0 +1,36 @@
+namespace ALVITIA.Common.Log
+{
+    public enum PInfoType
+    {
+        Unknown,
+        GetClient,
+        TryAccess,
+        TryAccessFacility,
+        TryAccessPaidZone,
+        RunWorkflow,
+        DecidePaidZoneEnter,
+        DecidePaidZoneExit,
+        FullPaidZoneEnter,
+        FullPaidZoneExit,
+        CheckForAccessAbonement,
+        CheckForAccessCountTicket,
+        CheckForAccessMoney,
+        CheckForPayCountTicket,
+        CheckForPayAbonement,
+        CheckForPayMoney,
+        OnStateChanged,
+        Sell,
+        IsFiscalPrinterReady,
+        IsFiscalPrinterReady2,
+        RemoveInternal,
+        RecalcCheckIteration,
+        RemoveZeroeMoney,
+        BillStacked,
+        _billValidator_BillStacked,
+        CheckHardware,
+        AddInternal,
+        OnUserRequest,
+        StartReception,
+        StopReception
+    }
+}
