@@ -22,3 +22,23 @@ namespace Alvitia.Web.UI.AuthService {
         Alvitia.Model.User GetUser(string tokenId);
     }
 }
+
+namespace Alvitia.Web.UI.AuthService {
+    
+    
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    public partial class AuthenticateServiceClient : System.ServiceModel.ClientBase<Alvitia.Web.UI.AuthService.IAuthenticateService>, Alvitia.Web.UI.AuthService.IAuthenticateService {
+        
+        public AuthenticateServiceClient() {
+        }
+        
+        public bool CheckToken(string tokenId) {
+            return base.Channel.CheckToken(tokenId);
+        }
+        
+        public Alvitia.Model.User GetUser(string tokenId) {
+            return base.Channel.GetUser(tokenId);
+        }
+    }
+}

@@ -160,7 +160,7 @@ namespace ALVITIA.Common.ControlService
                     _clients.Add(new ClientWrapper(inClient, inContext.Channel));
                     _logger.ToLog(DEFAULT_NAME, "LogIn", "Клиент({0}) подключен: {1}", inClient.GetHashCode(),
                         (inContext.IncomingMessageProperties[RemoteEndpointMessageProperty.Name] as
-                            RemoteEndpointMessageProperty).Address);
+                            RemoteEndpointMessageProperty)?.Address);
                     ThrowEvent(true, inClient);
                 }
             }

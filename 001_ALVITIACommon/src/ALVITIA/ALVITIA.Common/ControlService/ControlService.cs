@@ -1,5 +1,4 @@
 using ALVITIA.Common.Caption;
-using ALVITIA.Common.Core;
 
 namespace ALVITIA.Common.ControlService
 {

@@ -1,6 +1,3 @@
-using ALVITIA.Common.BoostedCollections;
-using ALVITIA.Common.Helpers;
-
 namespace ALVITIA.Common.ImageCutter
 {
     enum ClipRectPointTypes

@@ -17,6 +17,7 @@ namespace ALVITIA.Common.Licensing
     [Flags]
     public enum Option
     {
+        None = 0,
         F1 = 0x01,
         F2 = 0x02,
         F3 = 0x04,

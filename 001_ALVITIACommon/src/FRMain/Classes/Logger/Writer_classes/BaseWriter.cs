@@ -37,9 +37,9 @@ namespace ALVITIA.Common.Log.Writer
             Assembly mainModule = Assembly.GetEntryAssembly();
             if (mainModule != null)
             {
-                appPath = mainModule.GetPath() + "\\";
+                appPath = mainModule.GetPath() + Path.DirectorySeparatorChar;
             }
-            string dir = appPath + Logger.LogFolderName + date.ToString(DATE_FORMAT) + "\\";
+            string dir = appPath + Logger.LogFolderName + date.ToString(DATE_FORMAT) + Path.DirectorySeparatorChar;
             if (!Directory.Exists(dir))
             {
                 Directory.CreateDirectory(dir);

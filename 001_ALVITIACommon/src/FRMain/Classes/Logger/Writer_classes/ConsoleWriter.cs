@@ -4,7 +4,7 @@ namespace ALVITIA.Common.Log.Writer
 
     class ConsoleWriter : BaseWriter
     {
-        public void WriteText(object Sender, string InMethodName, string InString)
+        public override void WriteText(object Sender, string InMethodName, string InString)
         {
             //Arrow character bobs and interferes with display in c lintout.
             base.WriteText(Sender, InMethodName, InString.Replace('\r', '·'));
