@@ -154,7 +154,7 @@ namespace ALVITIA.Common.ControlService
         {
             lock (_clients)
             {
-                Predicate<ClientWrapper> pred = (inClientWrapper) => (inClientWrapper.Client == inClient);
+                Predicate<ClientWrapper> pred = (inClientWrapper) => IsSameClient(inClientWrapper.Client, inClient);
                 if (_clients.Exists(pred) == false)
                 {
                     _clients.Add(new ClientWrapper(inClient, inContext.Channel));
@@ -164,6 +164,16 @@ namespace ALVITIA.Common.ControlService
                     ThrowEvent(true, inClient);
                 }
             }
+        }
+
+        /// <summary>
+        ///     Тот же ли клиент: Mono на каждый вызов даёт новый объект канала обратного вызова, но с тем же сеансом
+        /// </summary>
+        private static bool IsSameClient(IClient inFirst, IClient inSecond)
+        {
+            var first = inFirst as IContextChannel;
+            var second = inSecond as IContextChannel;
+            return inFirst == inSecond || (first != null && second != null && first.SessionId != null && first.SessionId == second.SessionId);
         }
 
         private void ThrowEvent(bool inConnected, IClient inClient)
@@ -190,7 +200,7 @@ namespace ALVITIA.Common.ControlService
         {
             lock (_clients)
             {
-                Predicate<ClientWrapper> pred = (inClientWrapper) => (inClientWrapper.Client == inClient);
+                Predicate<ClientWrapper> pred = (inClientWrapper) => IsSameClient(inClientWrapper.Client, inClient);
                 int ind = _clients.FindIndex(pred);
                 if (ind < 0) return;
                 _clients[ind].Dispose();
