@@ -1,7 +1,5 @@
 using System;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using System.ServiceModel;
 using System.Text;
 using System.Threading;
@@ -16,11 +14,7 @@ namespace ALVITIA.Tests
     {
         private static string NewAddress()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return "net.tcp://localhost:" + port + "/" + ControlServiceManager.DEFAULT_NAME;
+            return "net.tcp://localhost:" + Helpers.FreePort() + "/" + ControlServiceManager.DEFAULT_NAME;
         }
 
         private static DuplexChannelFactory<IService> Connect(string address, IClient client)

@@ -83,11 +83,7 @@ namespace ALVITIA.Tests
         [Fact]
         public void UnreachableServerGivesFalse()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            Assert.False(new EmailHelper("localhost", port).Send("report@localhost", "Отчет", "Текст"));
+            Assert.False(new EmailHelper("localhost", Helpers.FreePort()).Send("report@localhost", "Отчет", "Текст"));
         }
     }
 }

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Linq;
 using System.Windows.Forms;
 using ALVITIA.Common.Exceptions;
 using Xunit;
@@ -97,14 +96,6 @@ namespace ALVITIA.Tests
         {
             ExceptionDescription handled = null;
             string shown = null;
-            var timer = new Timer { Interval = 200 };
-            timer.Tick += (s, e) =>
-            {
-                var dialog = Application.OpenForms.OfType<ExceptionReportDialog>().FirstOrDefault();
-                if (dialog == null) return;
-                shown = string.Join("|", dialog.Controls.Cast<Control>().Select(c => c.Text));
-                dialog.Close();
-            };
             UnhandledExceptionsReporter.AddIgnoredException<IgnoredException>(exd => { handled = exd; return true; });
             UnhandledExceptionsReporter.ExceptionHandlersRegistred = true;
             try
@@ -113,7 +104,7 @@ namespace ALVITIA.Tests
                 Assert.IsType<IgnoredSubException>(handled.ExceptionObject);
                 Assert.Null(shown);
 
-                timer.Start();
+                var timer = Helpers.CloseWhenShown<ExceptionReportDialog>(texts => shown = texts);
                 Application.OnThreadException(new InvalidOperationException("необработанное"));
                 timer.Stop();
                 Assert.Contains("Сообщение: необработанное", shown);

@@ -1,6 +1,4 @@
 using System;
-using System.Linq;
-using System.Windows.Forms;
 using ALVITIA.Common.Licensing;
 using Xunit;
 
@@ -43,15 +41,7 @@ namespace ALVITIA.Tests
                 string shown = null;
                 var exited = false;
                 Guard.ApplicationExitEvent += () => exited = true;
-                var timer = new Timer { Interval = 200 };
-                timer.Tick += (s, e) =>
-                {
-                    var dialog = Application.OpenForms.OfType<LicenseDialog>().FirstOrDefault();
-                    if (dialog == null) return;
-                    shown = string.Join("|", dialog.Controls.Cast<Control>().Select(c => c.Text));
-                    dialog.Close();
-                };
-                timer.Start();
+                var timer = Helpers.CloseWhenShown<LicenseDialog>(texts => shown = texts);
                 Guard.Check(new License.Creator(), AppId);
                 timer.Stop();
                 Domains.SetResult(new[] { Guard.LicenseStatus.ToString(), shown, exited.ToString() });

@@ -1,7 +1,5 @@
 using System;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using System.ServiceModel;
 using System.Text;
 using System.Threading;
@@ -91,11 +89,7 @@ namespace ALVITIA.Tests
 
         private static void WithServer(Action<SsoServer.AuthenticateService, Site, string> run)
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-
+            var port = Helpers.FreePort();
             var service = new SsoServer.AuthenticateService(60);
             var host = new ServiceHost(service);
             host.AddServiceEndpoint(typeof(IAuthenticateService), new BasicHttpBinding(), "http://localhost:" + port + "/AuthenticateService");
