@@ -26,7 +26,7 @@ namespace ALVITIA.Common.Log
             }
             if ((_priority & Priority.File) == Priority.File)
             {
-                StreamsHolder.GetWriter(typeof(SimpleWriter), SimpleWriter.GetKey(inSource)).WriteText(inSource, inMethodName, inMessage);
+                StreamsHolder.WriteToFileStream(inSource, inMethodName, inMessage);
             }
             if ((_priority & Priority.EventLog) == Priority.EventLog)
             {
