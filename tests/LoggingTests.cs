@@ -38,6 +38,21 @@ namespace ALVITIA.Tests
         }
 
         [Fact]
+        public void OpenLoggerFlushesItsLinesWithinSeconds()
+        {
+            var source = NewSource();
+            using (var logger = new Logger(Priority.File))
+            {
+                logger.ToLog(source, "Run", "ещё открыт");
+                System.Threading.Thread.Sleep(4000);
+                using (var reader = new StreamReader(new FileStream(SimpleWriter.GetKey(source), FileMode.Open, FileAccess.Read, FileShare.ReadWrite), Cp1251))
+                {
+                    Assert.Matches("^" + Time + "\tRun\tещё открыт\r?\n$", reader.ReadToEnd());
+                }
+            }
+        }
+
+        [Fact]
         public void ConsolePriorityPrintsTheSameLineFormat()
         {
             var output = new StringWriter();

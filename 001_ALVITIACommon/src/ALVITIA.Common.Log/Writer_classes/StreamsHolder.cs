@@ -17,13 +17,19 @@ namespace ALVITIA.Common.Log.Writer
         private const int LOG_CLOSE_INTERVAL = 60 * 30 * 1000;        // 30 минут
         private const int LOG_CLOSE_ACTIVE_INTERVAL = 60 * 15 * 1000; // 15 минут
         private const int LOG_MAXSIZE = 200; //200 MB
+        private const int LOG_FLUSH_INTERVAL = 2 * 1000;              // 2 секунды
         private static int _counter;
+        private static System.Threading.Timer _flushTimer, _closeTimer;
 
         public StreamsHolder()
         {
             lock (_streams)
             {
-                _counter++;
+                if (_counter++ == 0)
+                {
+                    _flushTimer = new System.Threading.Timer(state => FlushAllStreams(), null, LOG_FLUSH_INTERVAL, LOG_FLUSH_INTERVAL);
+                    _closeTimer = new System.Threading.Timer(state => CloseInactiveStreams(), null, LOG_CLOSE_INTERVAL, LOG_CLOSE_INTERVAL);
+                }
             }
         }
 
@@ -34,6 +40,8 @@ namespace ALVITIA.Common.Log.Writer
                 _counter--;
                 if (_counter == 0)
                 {
+                    _flushTimer.Dispose();
+                    _closeTimer.Dispose();
                     CloseStreams(true);
                     foreach (KeyValuePair<string, BaseWriter> kvp in _streams)
                     {
