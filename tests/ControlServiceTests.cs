@@ -44,21 +44,21 @@ namespace ALVITIA.Tests
             var saved = Console.Out;
             Console.SetOut(TextWriter.Synchronized(output));
             var address = NewAddress();
-            int connected = 0, disconnected = 0;
+            IClient connected = null, disconnected = null;
             try
             {
                 using (var logger = new Logger(Priority.File))
                 {
                     var manager = new ControlServiceManager(logger, address) { Enabled = true, Security = SecurityMode.None };
                     manager.SetCommandProcesser(cmd => new CSResult { Result = true, Comment = "карта " + ((CSPassCommand)cmd).Card });
-                    manager.ClientConnected = c => Interlocked.Increment(ref connected);
-                    manager.ClientDisconnected = c => Interlocked.Increment(ref disconnected);
+                    manager.ClientConnected = c => connected = c;
+                    manager.ClientDisconnected = c => disconnected = c;
                     manager.Start();
 
                     var factory = Connect(address, new ConsoleClient(address));
                     var service = factory.CreateChannel();
                     service.LogIn();
-                    Assert.True(WaitFor(() => connected == 1));
+                    Assert.True(WaitFor(() => connected != null));
 
                     manager.SendMonitorInfoAll("Test", new DateTime(2026, 1, 2, 3, 4, 5), ControlStatus.Risk, 7, "Reader", "CARD42", EventType.NoAccess, "проход", 1);
                     Assert.True(WaitFor(() => output.ToString().Contains("\t\t7 CARD42 NoAccess")));
@@ -70,7 +70,8 @@ namespace ALVITIA.Tests
                     Assert.Equal("карта CARD42", result.Comment);
 
                     service.LogOut();
-                    Assert.True(WaitFor(() => disconnected == 1));
+                    Assert.True(WaitFor(() => disconnected != null));
+                    Assert.Same(connected, disconnected);
                     factory.Close();
                     manager.Stop();
                 }

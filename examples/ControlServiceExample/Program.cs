@@ -37,7 +37,12 @@ namespace ControlServiceExample
 
                     for (var i = 1; i < args.Length; i++)
                     {
-                        var eventType = (EventType)Enum.Parse(typeof(EventType), args[i]);
+                        EventType eventType;
+                        if (!Enum.TryParse(args[i], out eventType) || !Enum.IsDefined(typeof(EventType), eventType))
+                        {
+                            Console.WriteLine("Неизвестное событие: {0}", args[i]);
+                            continue;
+                        }
                         manager.SendMonitorInfoAll("Example", DateTime.Now, ControlStatus.Normal, i, "Reader" + i, "CARD" + i, eventType, "Событие " + args[i], i);
                     }
                     Thread.Sleep(500);

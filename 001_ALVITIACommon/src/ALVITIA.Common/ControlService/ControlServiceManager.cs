@@ -203,6 +203,7 @@ namespace ALVITIA.Common.ControlService
                 Predicate<ClientWrapper> pred = (inClientWrapper) => IsSameClient(inClientWrapper.Client, inClient);
                 int ind = _clients.FindIndex(pred);
                 if (ind < 0) return;
+                inClient = _clients[ind].Client;
                 _clients[ind].Dispose();
                 _clients.RemoveAt(ind);
                 _logger.ToLog(DEFAULT_NAME, "LogOut", "Клиент({0}) отключен", inClient.GetHashCode());
