@@ -85,7 +85,11 @@ namespace SsoServer
                 {
                     var user = new User { UserId = request.QueryString["UserId"], LoginIp = request.RemoteEndPoint.Address.ToString(), LoginTime = DateTime.Now };
                     var token = service.Issue(user);
-                    response.Redirect(returnUrl + (returnUrl.Contains("?") ? "&" : "?") + Keys.AUTHENTICATE_TOKEN + "=" + token.TokenId);
+                    // a stale Token in ReturnUrl is replaced, not repeated
+                    var url = returnUrl.Split(new[] { '?' }, 2);
+                    var query = HttpUtility.ParseQueryString(url.Length > 1 ? url[1] : "");
+                    query[Keys.AUTHENTICATE_TOKEN] = token.TokenId;
+                    response.Redirect(url[0] + "?" + query);
                 }
                 else
                 {
