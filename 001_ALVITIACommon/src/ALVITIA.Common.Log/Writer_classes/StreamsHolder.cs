@@ -126,7 +126,8 @@ namespace ALVITIA.Common.Log.Writer
         {
             lock (_streams)
             {
-                var enumerator = _streams.GetEnumerator();
+                // по копии: запись ошибки в журнал может добавить в словарь новый поток
+                var enumerator = new List<KeyValuePair<string, BaseWriter>>(_streams).GetEnumerator();
                 while (enumerator.MoveNext())
                 {
                     try
@@ -156,11 +157,6 @@ namespace ALVITIA.Common.Log.Writer
         internal static BaseWriter GetWriter(Type writerType, string key)
         {
             BaseWriter writer;
-            if (_streams.TryGetValue(key, out writer))
-            {
-                return writer;
-            }
-
             lock (_streams)
             {
                 if (_streams.TryGetValue(key, out writer))
@@ -191,7 +187,8 @@ namespace ALVITIA.Common.Log.Writer
                 {
                     throw new ArgumentException("Unknown writer of type " + writerType.FullName);
                 }
-                _streams.Add(key, new SyncronizedWriter(writer));
+                writer = new SyncronizedWriter(writer);
+                _streams.Add(key, writer);
             }
             return writer;
         }
