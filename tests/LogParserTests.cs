@@ -23,8 +23,11 @@ namespace ALVITIA.Tests
                 using (var logger = new Logger(Priority.File))
                 {
                     logger.ToLog(source, PInfoType.GetClient.ToString(), "Card seek '12345'");
+                    logger.ToLog(source, PInfoType.TryAccess.ToString(), "");
                     logger.ToLog(source, PInfoType.TryAccess.ToString(), "Pass begin");
                     logger.ToLog(source, PInfoType.TryAccess.ToString(), "Pass end");
+                    // a blank line before the next timestamped line
+                    logger.ToLog(source, PInfoType.RunWorkflow.ToString(), "шаг\n");
                     logger.ToLog(source, PInfoType.GetClient.ToString(), "Card seek '777'");
                     logger.ToLog(source, PInfoType.TryAccess.ToString(), "Pass begin");
                     logger.ToLog(source, PInfoType.OnStateChanged.ToString(), "Турникет");
@@ -42,7 +45,7 @@ namespace ALVITIA.Tests
 
             Assert.Equal(new[] { "12345", "777", " Турникет" }, passes.Select(p => p.Info));
             Assert.Equal(new[] { PStatus.Valid, PStatus.Attention, PStatus.Error }, passes.Select(p => p.Status).ToArray());
-            Assert.Equal(new[] { 3, 2, 2 }, passes.Select(p => p.Transactions.Count));
+            Assert.Equal(new[] { 5, 2, 2 }, passes.Select(p => p.Transactions.Count));
             Assert.All(passes, p => Assert.Equal(DateTime.Today, p.TimeBegin.Date));
             Assert.All(passes, p => Assert.True(p.TimeEnd >= p.TimeBegin));
             Assert.InRange(passes[0].TimeBegin, DateTime.Now.AddMinutes(-1), DateTime.Now);

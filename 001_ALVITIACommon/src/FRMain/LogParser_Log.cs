@@ -133,10 +133,14 @@ namespace ALVITIA.Common.Log
             // Парсинг файла в List<LogPInfo>
             //
             int readed;
+            string line;
             var passes = new List<LogPInfo>(60000);
             do
             {
-                readed = inReader.ReadBlock(buffer, 0, buffer.Length);
+                // время ищется только в начале строки: короткая строка не захватывает начало следующей
+                line = inReader.ReadLine();
+                var lineReader = new StringReader(line ?? string.Empty);
+                readed = lineReader.ReadBlock(buffer, 0, buffer.Length);
                 if (readed == buffer.Length)        // Если далее находится время в формате LogPInfo.TIME_FORMAT
                 {
                     try
@@ -164,14 +168,14 @@ namespace ALVITIA.Common.Log
                     // Запишем в буфер
                     sb.Append(buffer, 0, readed);
                     // Если конец файла, то класс сразу запишем в список транзакционных логов.
-                    if (readed == 0 && logPInfo != null)
+                    if (line == null && logPInfo != null)
                     {
                         logPInfo.ParseType(sb.ToString());
                         passes.Add(logPInfo);
                     }
                 }
-                sb.Append(inReader.ReadLine());
-            } while (readed > 0);
+                sb.Append(lineReader.ReadToEnd());
+            } while (line != null);
 
 
             //

@@ -12,7 +12,7 @@ namespace ALVITIA.Common.Log
 
         public DateTime Time;
         public string AddInfo;
-        public string Info;
+        public string Info = string.Empty;
 
         public LogPInfo()
         {
