@@ -105,6 +105,10 @@ namespace ALVITIA.Tests
                 Assert.Null(shown);
 
                 var timer = Helpers.CloseWhenShown<ExceptionReportDialog>(texts => shown = texts);
+                // an ignored type with no handler shows no dialog either
+                UnhandledExceptionsReporter.AddIgnoredException<IgnoredException>(null);
+                Application.OnThreadException(new IgnoredSubException());
+                Assert.Null(shown);
                 Application.OnThreadException(new InvalidOperationException("необработанное"));
                 timer.Stop();
                 Assert.Contains("Сообщение: необработанное", shown);

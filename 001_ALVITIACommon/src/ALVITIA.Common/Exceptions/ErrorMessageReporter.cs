@@ -74,7 +74,7 @@ namespace ALVITIA.Common.Exceptions
             resultBuilder.AppendFormat("DNS имя: {0}\n", Dns.GetHostName());
             resultBuilder.AppendFormat("Имя домена: {0}\n", Environment.UserDomainName);
             resultBuilder.Append("IP адреса:\n");
-            var host = Dns.GetHostEntry(IPAddress.Loopback);
+            var host = Dns.GetHostEntry(Dns.GetHostName());
             for (var i = 0; i < host.AddressList.Length; i++)
             {
                 resultBuilder.AppendFormat(host.AddressList[i].ToString());

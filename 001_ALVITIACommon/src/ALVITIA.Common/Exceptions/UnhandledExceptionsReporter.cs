@@ -167,18 +167,17 @@ namespace ALVITIA.Common.Exceptions
             if (IsIgnored(exd.ExceptionObject.GetType()))
             {
                 IgnoredExceprionHandler handler = GetIgnoredExceptionHandler(exd);
-                if(handler != null)
+                if(handler == null || handler(exd))
                 {
-                    if(handler(exd))
-                    {
-                        return;
-                    }
+                    return;
                 }
             }
 
             ExceptionReporter reporter = new ExceptionReporter(exd, true);
-            ExceptionReportDialog erd = new ExceptionReportDialog(reporter, true);
-            erd.ShowDialog();
+            using (ExceptionReportDialog erd = new ExceptionReportDialog(reporter, true))
+            {
+                erd.ShowDialog();
+            }
         }
 
         /// <summary>
