@@ -3,6 +3,7 @@ using System.CodeDom.Compiler;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using ALVITIA.Common.PluginManager;
 using Microsoft.CSharp;
@@ -66,7 +67,8 @@ namespace ALVITIA.Tests
             Assert.Same(supplied.Single(), added.Single());
 
             manager.Listening = true;
-            File.Copy(Compile("Second.dll", "public class Two : ALVITIA.Tests.IPlugin { public string Name { get { return \"two\"; } } }"), Path.Combine(dir, "c.dll"));
+            // moved in whole: a file copied in may be read half-written (Mono shows no other writer)
+            File.Move(Compile("Second.dll", "public class Two : ALVITIA.Tests.IPlugin { public string Name { get { return \"two\"; } } }"), Path.Combine(dir, "c.dll"));
             Assert.True(SpinWait.SpinUntil(() => manager.Plugins.Count == 2, 10000));
             manager.Listening = false;
             Assert.Equal("two", added.Last().Name);
@@ -77,6 +79,29 @@ namespace ALVITIA.Tests
             Assert.Contains("Попытка удаления сбойного файла.", log);
             Assert.Contains("Обнаружено дабовление файла c.dll", log);
             Assert.Contains("Плагин добавлен. Имя Two", log);
+        }
+
+        [Fact]
+        public void ManagerSkipsTypesItCannotMakeAndGoesOnAfterAFailingSubscriber()
+        {
+            var dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            // the folder is made by the manager
+            var manager = new PluginManager<IPlugin>(dir, false);
+
+            var made = Assembly.LoadFrom(Compile("Made.dll",
+                "public abstract class Base : ALVITIA.Tests.IPlugin { public Base() { } public string Name { get { return \"base\"; } } }" +
+                "public class Three : Base { }" +
+                "public class NoDefault : ALVITIA.Tests.IPlugin { public NoDefault(int n) { } public string Name { get { return \"none\"; } } }"));
+            Assert.Equal(1, manager.ParseLoadedAssembly(made));
+            Assert.Equal(new[] { "base" }, manager.Plugins.Select(p => p.Name));
+
+            manager.PluginAdded += (s, e) => { if (e.Plugin.Name == "bad") throw new InvalidOperationException("подписчик"); };
+            manager.Listening = true;
+            File.Move(Compile("Bad.dll", "public class Bad : ALVITIA.Tests.IPlugin { public string Name { get { return \"bad\"; } } }"), Path.Combine(dir, "d.dll"));
+            Assert.True(SpinWait.SpinUntil(() => manager.Plugins.Count == 2, 10000));
+            File.Move(Compile("Good.dll", "public class Good : ALVITIA.Tests.IPlugin { public string Name { get { return \"good\"; } } }"), Path.Combine(dir, "e.dll"));
+            Assert.True(SpinWait.SpinUntil(() => manager.Plugins.Count == 3, 10000));
+            manager.Listening = false;
         }
     }
 }

@@ -160,7 +160,7 @@ namespace ALVITIA.Common.PluginManager
         /// <param name="e">Аргументы события</param>
         private void _fsWatcher_Created(object sender, FileSystemEventArgs e)
         {
-            if (e.ChangeType == WatcherChangeTypes.Created && Path.GetExtension(e.Name) == AssemblyExt)
+            if (e.ChangeType == WatcherChangeTypes.Created && string.Equals(Path.GetExtension(e.Name), AssemblyExt, StringComparison.OrdinalIgnoreCase))
             {
                 _trace.WriteLine("Обнаружено дабовление файла {0}", e.Name);
                 BeginLoadAssembly(e.FullPath);
@@ -175,12 +175,13 @@ namespace ALVITIA.Common.PluginManager
         public void BeginLoadAssembly(string Filename)
         {
             _trace.WriteLine("Постановка сборки {0} в очередь загрузки", Filename);
-            if (!_Assemblies2Load.Contains(Filename))
+            lock (_Assemblies2Load)
             {
-                Monitor.Enter(_Assemblies2Load);
-                _Assemblies2Load.AddLast(Filename);
-                Monitor.Exit(_Assemblies2Load);
-                BeginLoad();
+                if (!_Assemblies2Load.Contains(Filename))
+                {
+                    _Assemblies2Load.AddLast(Filename);
+                    BeginLoad();
+                }
             }
         }
 
@@ -284,6 +285,11 @@ namespace ALVITIA.Common.PluginManager
             {
                 _trace.WriteLine("Ошибка загрузки файла {0} по причине {1}:{2}. Загрузка отложена.", Path.GetFileName(Filename), ex.GetType().FullName, ex.Message);
             }
+            catch (Exception ex)
+            {
+                _trace.WriteLine("Ошибка загрузки сборки {0} по причине {1}:{2}. Сборку нельзя загрузить.", Path.GetFileName(Filename), ex.GetType().FullName, ex.Message);
+                RetList.Add(Filename);
+            }
             return RetList;
         }
 
@@ -299,7 +305,8 @@ namespace ALVITIA.Common.PluginManager
             foreach (FileInfo file in files)
             {
                 Monitor.Enter(_Assemblies2Load);
-                _Assemblies2Load.AddLast(file.FullName);
+                if (!_Assemblies2Load.Contains(file.FullName))
+                    _Assemblies2Load.AddLast(file.FullName);
                 Monitor.Exit(_Assemblies2Load);
             }
             if (_Assemblies2Load.Count == 0)

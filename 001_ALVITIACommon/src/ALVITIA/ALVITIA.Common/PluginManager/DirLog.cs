@@ -25,8 +25,9 @@ namespace ALVITIA.Common.PluginManager
             if(_logs.ContainsKey(path))
             {
                 WeakReference wr = _logs[path];
-                if(wr.IsAlive)
-                    return  (DirLog) wr.Target;
+                DirLog log = (DirLog) wr.Target;
+                if(log != null)
+                    return  log;
                 else
                     return  CreateLogInternal(path, Append);
             }
@@ -71,7 +72,9 @@ namespace ALVITIA.Common.PluginManager
 
         private DirLog(string LogFilePath, bool Append)
         {
-            _trace = new StreamWriter(LogFilePath, Append);
+            Directory.CreateDirectory(Path.GetDirectoryName(LogFilePath));
+            // Файл открыт и для других записывающих: писатель потерянного объекта закрывается лишь при сборке мусора
+            _trace = new StreamWriter(new FileStream(LogFilePath, Append ? FileMode.Append : FileMode.Create, FileAccess.Write, FileShare.ReadWrite));
         }
 
         #endregion

@@ -152,67 +152,72 @@ namespace ALVITIA.Common.PluginManager
 
         int readPluginAssambly(Assembly ass)
         {
-            int initPluginCount = _plugins.Count;
-            try
+            lock (_plugins)
             {
-                var allTypes = ass.GetExportedTypes();
-                foreach (var curType in allTypes)
+                int initPluginCount = _plugins.Count;
+                try
                 {
-                    if (InterfaceType.IsAssignableFrom(curType))
+                    var allTypes = ass.GetExportedTypes();
+                    foreach (var curType in allTypes)
                     {
-                        Predicate<T> isSameTypePlugin = plug => plug.GetType().FullName == curType.FullName;
-                        if (!_plugins.Exists(isSameTypePlugin))
+                        if (InterfaceType.IsAssignableFrom(curType) && !curType.IsAbstract)
                         {
-                            Type[] consTypes = new Type[] { };
-                            ConstructorInfo defCons = curType.GetConstructor(consTypes);
-                            T newInstance = null;
-                            if (null != RequestCreateInstance)
+                            Predicate<T> isSameTypePlugin = plug => plug.GetType().FullName == curType.FullName;
+                            if (!_plugins.Exists(isSameTypePlugin))
                             {
-                                var evList = RequestCreateInstance.GetInvocationList();
-                                foreach (var ev in evList)
+                                Type[] consTypes = new Type[] { };
+                                ConstructorInfo defCons = curType.GetConstructor(consTypes);
+                                if (null == defCons)
+                                    continue;
+                                T newInstance = null;
+                                if (null != RequestCreateInstance)
                                 {
-                                    var curSubs = ev as InitTypeInstanceDel<T>;
-                                    if (null != curSubs)
+                                    var evList = RequestCreateInstance.GetInvocationList();
+                                    foreach (var ev in evList)
                                     {
-                                        try
+                                        var curSubs = ev as InitTypeInstanceDel<T>;
+                                        if (null != curSubs)
                                         {
-                                            newInstance = curSubs(defCons);
-                                        }
-                                        catch (OperationCanceledException)
-                                        {
-                                            break;
-                                        }
-                                        if (null != newInstance)
-                                        {
-                                            break;
+                                            try
+                                            {
+                                                newInstance = curSubs(defCons);
+                                            }
+                                            catch (OperationCanceledException)
+                                            {
+                                                break;
+                                            }
+                                            if (null != newInstance)
+                                            {
+                                                break;
+                                            }
                                         }
                                     }
                                 }
+                                if (null == newInstance)
+                                    newInstance = (T)defCons.Invoke(consTypes);
+                                Monitor.Enter(_plugins);
+                                _plugins.Add(newInstance);
+                                Monitor.Exit(_plugins);
+                                if (null != PluginAdded)
+                                    PluginAdded(this, new PluginEventArgs<T>(newInstance));
+                                _trace.WriteLine("Плагин добавлен. Имя {0} из {1}", curType.FullName, curType.Namespace);
                             }
-                            if (null == newInstance)
-                                newInstance = (T)defCons.Invoke(consTypes);
-                            Monitor.Enter(_plugins);
-                            _plugins.Add(newInstance);
-                            Monitor.Exit(_plugins);
-                            if (null != PluginAdded)
-                                PluginAdded(this, new PluginEventArgs<T>(newInstance));
-                            _trace.WriteLine("Плагин добавлен. Имя {0} из {1}", curType.FullName, curType.Namespace);
-                        }
-                        else
-                        {
-                            _trace.WriteLine("Плагин НЕ добавлен, так как другой плагин с таким же полным именем типа уже загружен. Имя {0} из {1}", curType.FullName, curType.Assembly.FullName);
+                            else
+                            {
+                                _trace.WriteLine("Плагин НЕ добавлен, так как другой плагин с таким же полным именем типа уже загружен. Имя {0} из {1}", curType.FullName, curType.Assembly.FullName);
+                            }
                         }
                     }
+                    if (_plugins.Count == initPluginCount)
+                        _trace.WriteLine("Среди {0} типов сборки {1} не найдено правильных плагинов ", allTypes.Length, ass.FullName);
                 }
-                if (_plugins.Count == initPluginCount)
-                    _trace.WriteLine("Среди {0} типов сборки {1} не найдено правильных плагинов ", allTypes.Length, ass.FullName);
+                catch (TypeLoadException typeLoadException)
+                {
+                    _trace.WriteLine("Типы из сборки {0} не могут быть загружены по причине {1}", ass.FullName,
+                                     typeLoadException.Message);
+                }
+                return _plugins.Count - initPluginCount;
             }
-            catch (TypeLoadException typeLoadException)
-            {
-                _trace.WriteLine("Типы из сборки {0} не могут быть загружены по причине {1}", ass.FullName,
-                                 typeLoadException.Message);
-            }
-            return _plugins.Count - initPluginCount;
         }
 
         /// <summary>
