@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
@@ -54,6 +55,10 @@ namespace ALVITIA.Tests
                 Assert.NotEqual(image.GetPixel(100, 100), image.GetPixel(300, 100));
                 // the clip rectangle's upper-left marker
                 Assert.Equal(Color.Red.ToArgb(), shot.GetPixel(3, 3).ToArgb());
+                // a resize keeps the file the image came from
+                cutter.FindForm().ClientSize = new Size(100, 50);
+                cutter.FindForm().ClientSize = new Size(200, 100);
+                Assert.Equal(file, cutter.ImageFile);
 
                 cutter.Image = Picture();
                 cutter.ClipRect = new RectangleF(0.5f, 0, 0.5f, 0.5f);
@@ -66,6 +71,9 @@ namespace ALVITIA.Tests
                 cutter.ClipAspect = 1;
                 var clip = cutter.ClipRect;
                 Assert.Equal(clip.Width * 200, clip.Height * 100, 0);
+                // the designer saves a set aspect of 0.75
+                cutter.ClipAspect = 0.75;
+                Assert.True(TypeDescriptor.GetProperties(cutter)["ClipAspect"].ShouldSerializeValue(cutter));
             });
         }
 

@@ -99,10 +99,12 @@ namespace ALVITIA.Common.ImageCutter
 
             public void DrawOn(Graphics g, Color markerColor, Pen p)
             {
-                Pen markerPen = new Pen(markerColor);
-                g.DrawRectangle(p, _mainRect);
-                g.FillRectangle(markerPen.Brush, ULMarker);
-                g.FillRectangle(markerPen.Brush, DRMarker);
+                using (Brush markerBrush = new SolidBrush(markerColor))
+                {
+                    g.DrawRectangle(p, _mainRect);
+                    g.FillRectangle(markerBrush, ULMarker);
+                    g.FillRectangle(markerBrush, DRMarker);
+                }
             }
         }
 
@@ -339,7 +341,7 @@ namespace ALVITIA.Common.ImageCutter
         [Description(
             "Отношение сторон (ширина/высота) отсекающего прямоугольника. Присвойте значение 0, чтобы отключить фиксированное отношение сторон"
             )]
-        [DefaultValue(0.75)]
+        [DefaultValue(0d)]
         public double ClipAspect
         {
             get { return _clipAspect; }
@@ -432,16 +434,18 @@ namespace ALVITIA.Common.ImageCutter
             _thumb.DrawOn(g);
             if (!IsClipRectShown)
                 return;
-            var movePen = new Pen(Color.Lime, 2) {DashStyle = DashStyle.Dash};
-            if (_moving.IsMoving)
+            using (var movePen = new Pen(Color.Lime, 2) {DashStyle = DashStyle.Dash})
             {
-                if (_moving.MovingUl)
-                    movePen.Color = Color.Magenta;
-                else
-                    movePen.Color = Color.LightYellow;
-            }
+                if (_moving.IsMoving)
+                {
+                    if (_moving.MovingUl)
+                        movePen.Color = Color.Magenta;
+                    else
+                        movePen.Color = Color.LightYellow;
+                }
 
-            _clipRect.DrawOn(g, _markerColor, movePen);
+                _clipRect.DrawOn(g, _markerColor, movePen);
+            }
         }
 
         protected override void OnMouseMove(MouseEventArgs e)
@@ -535,7 +539,7 @@ namespace ALVITIA.Common.ImageCutter
         {
             if (_curImage != null)
             {
-                Image = Image; // Пересчёт превью при изменении размера
+                SetUpCutting(_curImage); // Пересчёт превью при изменении размера
             }
             base.OnResize(e);
         }
