@@ -28,9 +28,10 @@ namespace ControlServiceExample
                 manager.ClientDisconnected = client => Console.WriteLine("ClientDisconnected: {0}", client.GetHashCode());
                 manager.Start();
 
+                DuplexChannelFactory<IService> factory = null;
                 try
                 {
-                    var factory = new DuplexChannelFactory<IService>(new InstanceContext(new ConsoleClient(address)), new NetTcpBinding(SecurityMode.None, true), new EndpointAddress(address));
+                    factory = new DuplexChannelFactory<IService>(new InstanceContext(new ConsoleClient(address)), new NetTcpBinding(SecurityMode.None, true), new EndpointAddress(address));
                     var service = factory.CreateChannel();
                     service.LogIn();
                     Thread.Sleep(500);
@@ -57,6 +58,7 @@ namespace ControlServiceExample
                 catch (Exception e)
                 {
                     Console.WriteLine("Нет связи со службой: {0}", e.Message);
+                    if (factory != null) factory.Abort();
                 }
                 manager.Stop();
             }

@@ -51,7 +51,9 @@ namespace ALVITIA.Common.ControlService
                     _ev.WaitOne();
                     try
                     {
-                        _work(_taskQueue.Dequeue());
+                        ControlMessage message;
+                        lock (_taskQueue) message = _taskQueue.Dequeue();
+                        _work(message);
                     }
                     catch (InvalidOperationException e)
                     {
@@ -67,7 +69,7 @@ namespace ALVITIA.Common.ControlService
                     }
                     finally
                     {
-                        if (_taskQueue.Count > 0) _ev.Set();
+                        lock (_taskQueue) if (_taskQueue.Count > 0) _ev.Set();
                     }
                 }
             }
@@ -87,13 +89,14 @@ namespace ALVITIA.Common.ControlService
 
         public void AddTask(ControlMessage InMessage)
         {
-            _taskQueue.Enqueue(InMessage);
+            lock (_taskQueue) _taskQueue.Enqueue(InMessage);
             _ev.Set();
         }
 
         public void Dispose()
         {
             if (_worker.IsAlive) _worker.Abort();
+            _ev.Close();
         }
     }
 }

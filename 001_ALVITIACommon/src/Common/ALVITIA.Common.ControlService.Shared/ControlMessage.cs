@@ -26,12 +26,10 @@ namespace ALVITIA.Common.ControlService
         public override string ToString()
         {
             try {
-                if (_stringBuilder == null)
-                {
-                    _stringBuilder = new StringBuilder(Infos.Count * 100);
-                    _stringBuilder.AppendFormat(FORMAT, BornTime, Source);
-                    Infos.ForEach(i => _stringBuilder.Append(i.ToString() + "; "));
-                }
+                // Текст собирается заново: в Infos могли добавить новые записи
+                _stringBuilder = new StringBuilder(Infos.Count * 100);
+                _stringBuilder.AppendFormat(FORMAT, BornTime, Source);
+                Infos.ForEach(i => _stringBuilder.Append(i.ToString() + "; "));
                 return _stringBuilder.ToString();
             } catch (Exception) { }
             return base.ToString();
