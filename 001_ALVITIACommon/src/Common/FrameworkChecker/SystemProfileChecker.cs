@@ -97,7 +97,7 @@ namespace ALVITIA.Common.FrameworkChecker
             // Open the document.
             doc.LoadXml(profile);
 
-            var node = doc.FirstChild;
+            var node = doc.DocumentElement;
             foreach (var childNode in node.ChildNodes)
             {
                 var elem = childNode as XmlElement;
@@ -258,8 +258,11 @@ namespace ALVITIA.Common.FrameworkChecker
                 throw new ArgumentException("Неверное имя ресурся resourceName");
             }
 
-            var strReader = new StreamReader(fileStream);
-            var str = strReader.ReadToEnd();
+            string str;
+            using (var strReader = new StreamReader(fileStream))
+            {
+                str = strReader.ReadToEnd();
+            }
 
             var profileBase = LoadFrameworkProfile(str);
 
