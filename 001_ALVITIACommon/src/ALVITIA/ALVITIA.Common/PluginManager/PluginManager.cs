@@ -195,9 +195,7 @@ namespace ALVITIA.Common.PluginManager
                                 }
                                 if (null == newInstance)
                                     newInstance = (T)defCons.Invoke(consTypes);
-                                Monitor.Enter(_plugins);
                                 _plugins.Add(newInstance);
-                                Monitor.Exit(_plugins);
                                 if (null != PluginAdded)
                                     PluginAdded(this, new PluginEventArgs<T>(newInstance));
                                 _trace.WriteLine("Плагин добавлен. Имя {0} из {1}", curType.FullName, curType.Namespace);
