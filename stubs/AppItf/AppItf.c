@@ -1,6 +1,6 @@
 /*
  * Stand-in for AppItf64.dll / AppItf.dll, the driver library of the hardware licence key
- * (called by AppItf64/AppItf32 in 001_ALVITIACommon/src/Common/Licensing/AppItf.cs).
+ * (called by AppItf64/AppItf32 in 001_ALVITIACommon/src/ALVITIA.Common/Licensing/AppItf.cs).
  * The real driver cannot be had. This stand-in always refuses: no key is ever found.
  * Build beside the assemblies that load it: gcc -shared -fPIC -o libAppItf64.so AppItf.c
  */
