@@ -1,5 +1,4 @@
 using System;
-using System.Text;
 
 namespace ALVITIA.Common.Log
 {
@@ -23,9 +22,9 @@ namespace ALVITIA.Common.Log
         {
             if (string.IsNullOrEmpty(inData)) return;
 
-            var val_arr = inData.Split(new char[] { '\t' }, StringSplitOptions.RemoveEmptyEntries);
+            var parts = inData.Split(new char[] { '\t' }, StringSplitOptions.RemoveEmptyEntries);
 
-            if (val_arr.Length < 2)
+            if (parts.Length < 2)
             {
                 Info = inData;
                 State = PInfoState.Exception;
@@ -34,8 +33,7 @@ namespace ALVITIA.Common.Log
 
             try
             {
-                var val_cmd = (PInfoType)Enum.Parse(typeof(PInfoType), val_arr[1]);
-                Type = val_cmd;
+                Type = (PInfoType)Enum.Parse(typeof(PInfoType), parts[1]);
             }
             catch (ArgumentException)
             {
@@ -44,8 +42,8 @@ namespace ALVITIA.Common.Log
                 return;
             }
 
-            for (var b = 2; b < val_arr.Length; b++)
-                Info += " " + val_arr[b];
+            for (var b = 2; b < parts.Length; b++)
+                Info += " " + parts[b];
 
             if (Type == PInfoType.OnStateChanged)
             {
@@ -57,9 +55,9 @@ namespace ALVITIA.Common.Log
                 if (Info.Contains("Card seek"))
                 {
                     State = PInfoState.StartNewPass; 
-                    val_arr = Info.Split(new char[] { '\'' }, StringSplitOptions.RemoveEmptyEntries);
-                    if (val_arr.Length > 1)
-                        AddInfo = val_arr[1];
+                    parts = Info.Split(new char[] { '\'' }, StringSplitOptions.RemoveEmptyEntries);
+                    if (parts.Length > 1)
+                        AddInfo = parts[1];
                 }
                 else if (Info.Contains("преобразование кода карты"))
                 {
@@ -82,9 +80,7 @@ namespace ALVITIA.Common.Log
 
         public override string ToString()
         {
-            var val_sb = new StringBuilder(1024);
-            val_sb.AppendFormat("{0} {1} {2}", Time.ToString(TIME_FORMAT, System.Globalization.CultureInfo.InvariantCulture), Type, Info);
-            return val_sb.ToString();
+            return string.Format("{0} {1} {2}", Time.ToString(TIME_FORMAT, System.Globalization.CultureInfo.InvariantCulture), Type, Info);
         }
     }
 }

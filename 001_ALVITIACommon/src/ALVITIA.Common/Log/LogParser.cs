@@ -248,7 +248,7 @@ namespace ALVITIA.Common.Log
         private SimpleLogger _logger;
 
 
-        private readonly System.Timers.Timer _tmrwr;
+        private readonly System.Timers.Timer _timer;
         /// <summary>
         /// Признак запущенности класса.
         /// </summary>
@@ -274,9 +274,9 @@ namespace ALVITIA.Common.Log
             }
             _assemblies.AddRange(inAssemblies);
 
-            _tmrwr = new System.Timers.Timer(VER_TIMER_INTERVAL);
-            _tmrwr.Elapsed += WriteVersions;
-            _tmrwr.AutoReset = false;
+            _timer = new System.Timers.Timer(VER_TIMER_INTERVAL);
+            _timer.Elapsed += WriteVersions;
+            _timer.AutoReset = false;
             _started = false;
         }
 
@@ -314,7 +314,7 @@ namespace ALVITIA.Common.Log
             }
             finally
             {
-                _tmrwr.Start();
+                _timer.Start();
             }
         }
 

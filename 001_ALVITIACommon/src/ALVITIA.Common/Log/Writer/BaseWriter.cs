@@ -32,19 +32,18 @@ namespace ALVITIA.Common.Log.Writer
         }
         protected static string GetFilePath(object inSource, DateTime inDate)
         {
-            DateTime date = inDate;
             string appPath = string.Empty;
             Assembly mainModule = Assembly.GetEntryAssembly();
             if (mainModule != null)
             {
                 appPath = mainModule.GetPath() + Path.DirectorySeparatorChar;
             }
-            string dir = appPath + Logger.LogFolderName + date.ToString(DATE_FORMAT) + Path.DirectorySeparatorChar;
+            string dir = appPath + Logger.LogFolderName + inDate.ToString(DATE_FORMAT) + Path.DirectorySeparatorChar;
             if (!Directory.Exists(dir))
             {
                 Directory.CreateDirectory(dir);
             }
-            return dir + GetFileTitle(inSource, date);
+            return dir + GetFileTitle(inSource, inDate);
 
         }
         #endregion Readonly technical functions

@@ -21,12 +21,12 @@ namespace ALVITIA.Common.Log.Writer
             _stream = new BinaryWriter(new StreamWriter(InFilePath, true).BaseStream);
         }
 
-        private static void WriteTime(byte[] time, int length, int iterations)
+        private static void WriteNumber(byte[] bytes, int value, int count)
         {
-            for (int i = iterations; i > 0; i--)
+            for (int i = count; i > 0; i--)
             {
-                time[i - 1] = (byte)(~length ^ Int32.MaxValue);
-                length >>= 8;
+                bytes[i - 1] = (byte)value;
+                value >>= 8;
             }
         }
 
@@ -49,7 +49,7 @@ namespace ALVITIA.Common.Log.Writer
             //first 4 bytes contains time
             var msday = new byte[_header_ms];
             var ms_of_day = (int)InDateTime.TimeOfDay.TotalMilliseconds;
-            WriteTime(msday, ms_of_day, _header_ms);
+            WriteNumber(msday, ms_of_day, _header_ms);
 
             //and then actual buffer wll follows
             var ms_and_buf = new byte[msday.Length + InBuffer.Length];
@@ -63,7 +63,7 @@ namespace ALVITIA.Common.Log.Writer
             //length of the buffer will be added
             var length = new byte[_header_len];
             var bufferLength = InBuffer.Length;
-            WriteTime(length, bufferLength, _header_len);
+            WriteNumber(length, bufferLength, _header_len);
 
             //write all bytes - length of bytes in header, buffer itself
             var stuff = new byte[length.Length + InBuffer.Length];

@@ -6,7 +6,7 @@ namespace ALVITIA.Common.Log.Writer
     {
         public override void WriteText(object Sender, string InMethodName, string InString)
         {
-            //Arrow character bobs and interferes with display in c lintout.
+            // Символ возврата каретки сбивает вывод в консоль
             base.WriteText(Sender, InMethodName, InString.Replace('\r', '·'));
         }
 

@@ -13,7 +13,7 @@ namespace ALVITIA.Common.Log.Writer
     {
         private static readonly Dictionary<string, BaseWriter> _streams = new Dictionary<string, BaseWriter>();
         private const string Name = "Logger";
-        private const int FileEncodeing = 1251;
+        private const int FileEncoding = 1251;
         private const int LOG_CLOSE_INTERVAL = 60 * 30 * 1000;        // 30 минут
         private const int LOG_CLOSE_ACTIVE_INTERVAL = 60 * 15 * 1000; // 15 минут
         private const int LOG_MAXSIZE = 200; //200 MB
@@ -166,7 +166,7 @@ namespace ALVITIA.Common.Log.Writer
 
                 if (writerType == typeof(SimpleWriter))
                 {
-                    writer = new SimpleWriter(key, true, Encoding.GetEncoding(FileEncodeing), false);
+                    writer = new SimpleWriter(key, true, Encoding.GetEncoding(FileEncoding), false);
                 }
                 else
                 if (writerType == typeof(ComplexWriter))
