@@ -1,7 +1,6 @@
 using System;
 using System.Drawing;
 using System.Drawing.Drawing2D;
-using System.Runtime.ConstrainedExecution;
 
 namespace ALVITIA.Common.ImageCutter
 {
@@ -17,24 +16,21 @@ namespace ALVITIA.Common.ImageCutter
         {
             Point initCtr = GetCenter(rectToMove);
             Point newLoc = new Point(anchor.X - initCtr.X, anchor.Y - initCtr.Y);
-            var ret = new Rectangle(newLoc, rectToMove);
-            return ret;
+            return new Rectangle(newLoc, rectToMove);
         }
 
         public static Point GetCenter(Rectangle rectToMove)
         {
-            Point resultP = GetCenter(rectToMove.Size);
-            return (resultP + (Size)rectToMove.Location);
+            return GetCenter(rectToMove.Size) + (Size)rectToMove.Location;
         }
 
         public static Point GetCenter(Size rectToMove)
         {
-            Point resultCtr = new Point()
+            return new Point()
                                   {
                                       X = (int)Math.Round(rectToMove.Width / 2.0),
                                       Y = (int)Math.Round(rectToMove.Height / 2.0)
                                   };
-            return resultCtr;
         }
 
         public static Rectangle MoveIn(Rectangle lesser, Rectangle bigger)
@@ -85,14 +81,12 @@ namespace ALVITIA.Common.ImageCutter
 
         public static double GetAspect(Size source)
         {
-            double aspect = (double)source.Width / source.Height;
-            return aspect;
+            return (double)source.Width / source.Height;
         }
 
         public static double GetAspect(SizeF source)
         {
-            double aspect = (double)source.Width / source.Height;
-            return aspect;
+            return (double)source.Width / source.Height;
         }
 
         public static Size Zoom(Size lesser, Size bigger, bool enlarge)
@@ -128,8 +122,7 @@ namespace ALVITIA.Common.ImageCutter
         public static Rectangle ZoomAndCenter(Size lesser, Rectangle bigger)
         {
             var newLesserSize = Zoom(lesser, bigger.Size, true);
-            var retRect = SetRectCenter(newLesserSize, bigger);
-            return retRect;
+            return SetRectCenter(newLesserSize, bigger);
         }
 
         public static Rectangle InscribeRect(Rectangle lesser, Rectangle bigger, Size lesserMinimum)
@@ -172,25 +165,22 @@ namespace ALVITIA.Common.ImageCutter
         // Переводит прямоугольник в координаты, относительные к заданной области
         public static RectangleF TransRect(Rectangle initRect, Rectangle area)
         {
-            RectangleF retRect = new RectangleF()
+            return new RectangleF()
             {
                 Location = TransCoords(initRect.Location, area),
                 Width = (float)((double)initRect.Width / area.Width),
                 Height = (float)((double)initRect.Height / area.Height)
             };
-
-            return retRect;
         }
 
         public static Rectangle TransRect(RectangleF relRect, Rectangle area)
         {
-            Rectangle retRect = new Rectangle()
+            return new Rectangle()
                                     {
                                         Location = TransCoords(relRect.Location, area),
-                                        Width = (int)Math.Round((double)(relRect.Width * area.Width)),
-                                        Height = (int)Math.Round((double)(relRect.Height * area.Height))
+                                        Width = (int)Math.Round(relRect.Width * area.Width),
+                                        Height = (int)Math.Round(relRect.Height * area.Height)
                                     };
-            return retRect;
         }
 
         private static PointF TransCoords(Point point, Rectangle area)
@@ -199,21 +189,19 @@ namespace ALVITIA.Common.ImageCutter
             transPoint.X -= area.X;
             transPoint.Y -= area.Y;
 
-            PointF retPoint = new PointF()
+            return new PointF()
                                   {
                                       X = (float)((double)transPoint.X / area.Width),
                                       Y = (float)((double)transPoint.Y / area.Height)
                                   };
-
-            return retPoint;
         }
 
         private static Point TransCoords(PointF point, Rectangle area)
         {
             Point retPoint = new Point()
                             {
-                                X = (int)Math.Round((double)(point.X * area.Width)),
-                                Y = (int)Math.Round((double)(point.Y * area.Height))
+                                X = (int)Math.Round(point.X * area.Width),
+                                Y = (int)Math.Round(point.Y * area.Height)
                             };
                         
             retPoint.X += area.X;
@@ -241,8 +229,8 @@ namespace ALVITIA.Common.ImageCutter
       // если отрезки параллельны или не пересекаются, то метод возвращает null
       public static Point? GetIntersection(Point line1P1, Point line1P2, Point line2P1, Point line2P2)
       {
-          double denom = ((double)line1P2.X - (double)line1P1.X) * ((double)line2P2.Y - (double)line2P1.Y) - ((double)line1P2.Y - (double)line1P1.Y) * ((double)line2P2.X - (double)line2P1.X);
-          double u = ((double)line1P1.Y - (double)line2P1.Y) * ((double)line2P2.X - (double)line2P1.X) - ((double)line1P1.X - (double)line2P1.X) * ((double)line2P2.Y - (double)line2P1.Y);
+          double denom = ((double)line1P2.X - line1P1.X) * ((double)line2P2.Y - line2P1.Y) - ((double)line1P2.Y - line1P1.Y) * ((double)line2P2.X - line2P1.X);
+          double u = ((double)line1P1.Y - line2P1.Y) * ((double)line2P2.X - line2P1.X) - ((double)line1P1.X - line2P1.X) * ((double)line2P2.Y - line2P1.Y);
 
           if (denom == 0)
           {
@@ -251,23 +239,22 @@ namespace ALVITIA.Common.ImageCutter
 
           double ua = u / denom;
           double ub;
-          if (((double)line2P2.X - (double)line2P1.X)!=0)
-              ub = ((double)line1P1.X - (double)line2P1.X + ua * ((double)line1P2.X - (double)line1P1.X)) / ((double)line2P2.X - (double)line2P1.X);
+          if (line2P2.X != line2P1.X)
+              ub = ((double)line1P1.X - line2P1.X + ua * ((double)line1P2.X - line1P1.X)) / ((double)line2P2.X - line2P1.X);
           else
           {
-              var t = ((double)line2P1.X - (double)line1P1.X) / ((double)line1P2.X - (double)line1P1.X);
-              var y = (double)(line1P1.Y) + t * ((double)line1P2.Y - (double)line1P1.Y);
-              ub = (double)(y - line2P1.Y )/ (double)(line2P2.Y-line2P1.Y);
+              var t = ((double)line2P1.X - line1P1.X) / ((double)line1P2.X - line1P1.X);
+              var y = line1P1.Y + t * ((double)line1P2.Y - line1P1.Y);
+              ub = (y - line2P1.Y) / (line2P2.Y - line2P1.Y);
           }
 
           // точка пересечения должна лежать на обоих отрезках
           if ((ua >= 0 && ua <= 1) && (ub >= 0 && ub <= 1))
           {
-              double intersectX = line1P1.X + ua * ((double)line1P2.X - (double)line1P1.X);
-              double intersectY = line1P1.Y + ua * ((double)line1P2.Y - (double)line1P1.Y);
+              double intersectX = line1P1.X + ua * ((double)line1P2.X - line1P1.X);
+              double intersectY = line1P1.Y + ua * ((double)line1P2.Y - line1P1.Y);
 
-              Point res = new Point() { X = (int)Math.Round(intersectX), Y = (int)Math.Round(intersectY) };
-              return res;
+              return new Point() { X = (int)Math.Round(intersectX), Y = (int)Math.Round(intersectY) };
           }
           return null;
       }

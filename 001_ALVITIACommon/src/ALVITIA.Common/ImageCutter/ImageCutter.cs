@@ -86,8 +86,7 @@ namespace ALVITIA.Common.ImageCutter
 
             public ClipRectPointTypes DeterminePoint(Point pt)
             {
-                Rectangle tmpRect = DRMarker;
-                if (tmpRect.Contains(pt))
+                if (DRMarker.Contains(pt))
                     return ClipRectPointTypes.OnDRMarker;
 
                 if (ULMarker.Contains(pt))
@@ -124,8 +123,7 @@ namespace ALVITIA.Common.ImageCutter
             {
                 get
                 {
-                    var result = new Rectangle{Location = _delta, Size = _thumbnail.Size};
-                    return result;
+                    return new Rectangle{Location = _delta, Size = _thumbnail.Size};
                 }
             }
 
@@ -306,29 +304,27 @@ namespace ALVITIA.Common.ImageCutter
             {
                 if (Image == null)
                     throw new InvalidOperationException("Изображение для вырезки не загружено");
-                Image tmpImage = _curImage;
                 RectangleF relRect = _thumb.TransRect(_clipRect.MainRect);
                 var absRect = new Rectangle();
-                absRect.X = (int) (relRect.X*tmpImage.Width);
-                absRect.Y = (int) (relRect.Y*tmpImage.Height);
-                absRect.Width = (int) (relRect.Width*tmpImage.Width);
-                absRect.Height = (int) (relRect.Height*tmpImage.Height);
+                absRect.X = (int) (relRect.X*_curImage.Width);
+                absRect.Y = (int) (relRect.Y*_curImage.Height);
+                absRect.Width = (int) (relRect.Width*_curImage.Width);
+                absRect.Height = (int) (relRect.Height*_curImage.Height);
                 if (absRect.Width == 0 || absRect.Height == 0 || _clipRect.MainRect == _thumb.ThumbRect)
                 {
-                    var orig = GetBitmapCopy(tmpImage);
-                    return orig;
+                    return GetBitmapCopy(_curImage);
                 }
-                if (absRect.X + absRect.Width > tmpImage.Width
-                    || absRect.Y + absRect.Height > tmpImage.Height)
+                if (absRect.X + absRect.Width > _curImage.Width
+                    || absRect.Y + absRect.Height > _curImage.Height)
                 {
                     throw new InvalidOperationException(String.Format("Выбран неправильный регион:{0} ({1}, {2})",
-                                                                      absRect, tmpImage.Width, tmpImage.Height));
+                                                                      absRect, _curImage.Width, _curImage.Height));
                 }
                 var bmp = new Bitmap(absRect.Size.Width, absRect.Size.Height);
-                CopyProps(tmpImage, bmp);
+                CopyProps(_curImage, bmp);
                 Graphics gr = Graphics.FromImage(bmp);
                 var target = new Rectangle(Point.Empty, bmp.Size);
-                gr.DrawImage(tmpImage, target, absRect, GraphicsUnit.Pixel);
+                gr.DrawImage(_curImage, target, absRect, GraphicsUnit.Pixel);
                 gr.Dispose();
                 return bmp;
             }
@@ -369,10 +365,10 @@ namespace ALVITIA.Common.ImageCutter
             if (ClientRectangle.Width * ClientRectangle.Height == 0)
                 return;
             _curImage = img;
-            RectangleF? tmp = null;
+            RectangleF? oldClipRect = null;
             if (_thumb != null)
             {
-                tmp = _thumb.TransRect(_clipRect.MainRect);
+                oldClipRect = _thumb.TransRect(_clipRect.MainRect);
                 _thumb.Dispose();
             }
 
@@ -389,8 +385,8 @@ namespace ALVITIA.Common.ImageCutter
             if (ClipAspect != 0)
             {
                 Rectangle rect;
-                if (tmp.HasValue)
-                    rect = _thumb.TransRect(tmp.Value);
+                if (oldClipRect.HasValue)
+                    rect = _thumb.TransRect(oldClipRect.Value);
                 else
                     rect = thumbRect;
                 Rectangle cutForAspect = GeomHelper.CutForAspect(rect, ClipAspect);
@@ -398,12 +394,11 @@ namespace ALVITIA.Common.ImageCutter
                 _clipRect.MainRect = cutForAspect;
             }
             else
-                if (tmp == null)
+                if (oldClipRect == null)
                     _clipRect.MainRect = thumbRect;
                 else
                 {
-                    Rectangle tmpr = _thumb.TransRect(tmp.Value);
-                    _clipRect.MainRect = tmpr;
+                    _clipRect.MainRect = _thumb.TransRect(oldClipRect.Value);
                 }
 
             PositionClipRect();
@@ -417,8 +412,7 @@ namespace ALVITIA.Common.ImageCutter
             var minimumSize = new Size();
             minimumSize.Width = Math.Min(MinimumSize.Width, _thumb.ThumbRect.Width);
             minimumSize.Height = Math.Min(MinimumSize.Height, _thumb.ThumbRect.Height);
-            Size maximumSize = minimumSize;
-            Rectangle target = GeomHelper.InscribeRect(_clipRect.MainRect, _thumb.ThumbRect, maximumSize);
+            Rectangle target = GeomHelper.InscribeRect(_clipRect.MainRect, _thumb.ThumbRect, minimumSize);
             if (ClipAspect != 0)
             {
                 target = GeomHelper.CutForAspect(target, ClipAspect);
@@ -450,7 +444,6 @@ namespace ALVITIA.Common.ImageCutter
 
         protected override void OnMouseMove(MouseEventArgs e)
         {
-            const bool tmp = true;
             if (_clipRect == null)
                 return;
             bool toInvalidate = false;
@@ -492,15 +485,14 @@ namespace ALVITIA.Common.ImageCutter
                     toInvalidate = true;
                 }
                 else
-                    if (movingUl == tmp)
-                    {
-                        Point pt = _thumb.AssertPointInThumb(e.Location);
-                        Rectangle curClipRect = _clipRect.MainRect;
-                        curClipRect.X = _moving.ClipRectOnDown.X + (pt.X - _moving.LastDownPoint.X);
-                        curClipRect.Y = _moving.ClipRectOnDown.Y + (pt.Y - _moving.LastDownPoint.Y);
-                        _clipRect.MainRect = curClipRect;
-                        toInvalidate = true;
-                    }
+                {
+                    Point pt = _thumb.AssertPointInThumb(e.Location);
+                    Rectangle curClipRect = _clipRect.MainRect;
+                    curClipRect.X = _moving.ClipRectOnDown.X + (pt.X - _moving.LastDownPoint.X);
+                    curClipRect.Y = _moving.ClipRectOnDown.Y + (pt.Y - _moving.LastDownPoint.Y);
+                    _clipRect.MainRect = curClipRect;
+                    toInvalidate = true;
+                }
 
 
                 PositionClipRect();
