@@ -27,21 +27,21 @@ namespace Alvitia.Web.UI
             if (Token != null && authenticateServiceClient.CheckToken(Token))
             {
                 var user = authenticateServiceClient.GetUser(Token);
-                Utility.SetCookie(DateTime.Now.AddSeconds(1800), Token);
+                Utility.SetCookie(DateTime.Now.AddSeconds(Keys.AUTHENTICATE_COOKIE_TIMEOUT), Token);
                 Session["AuthenticateSession"] = user;
                 redirectUrl = Keys.AUTHENTICATE_SERVER + Keys.AUTHENTICATE_LOGINOUT_PAGE + "?ReturnUrl=" +
                               HttpUtility.UrlEncode(Request.Url.Scheme + "://" + Request.Url.Authority + "/Logout.aspx");
                 Response.Write(string.Format("Welcome To SSO !<br/>Token Id :{0}<br/>Account Id:{1}<br/>Mobile Phone:{2}<br/>Library Id:{3}<br/>Email:{4}<br/>Id Card:{5}<br/>Reader's Card:{6}<br/>Citizent Card:{7}<br/>Sign Up Date:{8}<br/>Last Login Ip:{9}<br/><a href='{10}'>Logout</a>",
                     HttpUtility.HtmlEncode(Token),
-                    HttpUtility.HtmlEncode((object)user.UserId),
-                    HttpUtility.HtmlEncode((object)user.MobilePhone),
-                    HttpUtility.HtmlEncode((object)user.LibraryId),
-                    HttpUtility.HtmlEncode((object)user.Email),
-                    HttpUtility.HtmlEncode((object)user.IdCard),
-                    HttpUtility.HtmlEncode((object)user.ReaderCard),
-                    HttpUtility.HtmlEncode((object)user.CitizenCard),
-                    HttpUtility.HtmlEncode((object)user.InTime),
-                    HttpUtility.HtmlEncode((object)user.LoginIp),
+                    HttpUtility.HtmlEncode(user.UserId),
+                    HttpUtility.HtmlEncode(user.MobilePhone),
+                    HttpUtility.HtmlEncode(user.LibraryId),
+                    HttpUtility.HtmlEncode(user.Email),
+                    HttpUtility.HtmlEncode(user.IdCard),
+                    HttpUtility.HtmlEncode(user.ReaderCard),
+                    HttpUtility.HtmlEncode(user.CitizenCard),
+                    HttpUtility.HtmlEncode(user.InTime),
+                    HttpUtility.HtmlEncode(user.LoginIp),
                     HttpUtility.HtmlAttributeEncode(redirectUrl)));
                 base.OnLoad(e);
             }
@@ -72,7 +72,7 @@ namespace Alvitia.Web.UI
       if (token != null && authenticateServiceClient.CheckToken(token))
       {
         var user = authenticateServiceClient.GetUser(token);
-        Utility.SetCookie(DateTime.Now.AddSeconds(1800), token);
+        Utility.SetCookie(DateTime.Now.AddSeconds(Keys.AUTHENTICATE_COOKIE_TIMEOUT), token);
         HttpContext.Current.Session["AuthenticateSession"] = user;
         return true;
       }
