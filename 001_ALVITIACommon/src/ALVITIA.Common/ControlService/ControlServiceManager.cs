@@ -108,11 +108,11 @@ namespace ALVITIA.Common.ControlService
                     //create the endpoints
                     var endpointAddress = new EndpointAddress(tcpip, EndpointIdentity.CreateSpnIdentity(DEFAULT_NAME));
 
-                    var description1 = ContractDescription.GetContract(typeof (IService));
+                    var description = ContractDescription.GetContract(typeof (IService));
 
-                    var endpoint1 = new ServiceEndpoint(description1, new NetTcpBinding(Security, true),
+                    var endpoint = new ServiceEndpoint(description, new NetTcpBinding(Security, true),
                         endpointAddress);
-                    _host.Description.Endpoints.Add(endpoint1);
+                    _host.Description.Endpoints.Add(endpoint);
                     //open it, baby!
                     _host.Open();
                 }

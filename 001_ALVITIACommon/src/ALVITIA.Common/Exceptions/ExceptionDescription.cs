@@ -5,14 +5,14 @@ namespace ALVITIA.Common.Exceptions
     public class ExceptionDescription
     {
         private Exception _exceptionObject;
-        private bool _Terminating;
+        private bool _terminating;
         private bool _unhandled;
         private object _source;
         public ExceptionDescription( object Source, Exception e, bool Terminating, bool Unhandled)
         {
             _source = Source;
             _exceptionObject = e;
-            _Terminating = Terminating;
+            _terminating = Terminating;
             _unhandled = Unhandled;
         }
 
@@ -32,7 +32,7 @@ namespace ALVITIA.Common.Exceptions
 
         public bool Terminating
         {
-            get { return _Terminating; }
+            get { return _terminating; }
         }
 
         public object Source

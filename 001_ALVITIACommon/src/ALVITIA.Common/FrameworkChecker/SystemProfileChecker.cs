@@ -9,7 +9,7 @@ using System.Xml;
 namespace ALVITIA.Common.FrameworkChecker
 {
     /// <summary>
-    /// Класс, знающий, как в системе версии.Нет
+    /// Класс, знающий версии .Net в системе
     /// </summary>
     public class SystemProfileChecker
     {
@@ -83,9 +83,7 @@ namespace ALVITIA.Common.FrameworkChecker
         /// <returns>Сохраненный профиль.</returns>
         public static string SaveFrameworkProfile()
         {
-            var prof = SystemProfileChecker.GetFrameworkProfile();
-            var result = SaveFrameworkProfile(prof);
-            return result;
+            return SaveFrameworkProfile(GetFrameworkProfile());
         }
 
         public static FrameworkVersionProfile LoadFrameworkProfile(string profile)
@@ -104,17 +102,17 @@ namespace ALVITIA.Common.FrameworkChecker
                 if (elem != null)
                 {
                     var fwName = elem.GetAttributeNode("Name");
-                    var fwVesion = elem.GetAttributeNode(VersionValueName);
+                    var fwVersion = elem.GetAttributeNode(VersionValueName);
 
                     if (fwName != null
                         && !string.IsNullOrEmpty(fwName.Value))
                     {
                         Version ver = null;
-                        if (fwVesion != null)
+                        if (fwVersion != null)
                         {
                             try
                             {
-                                ver = new Version(fwVesion.Value);
+                                ver = new Version(fwVersion.Value);
                             }
                             catch (FormatException)
                             {

@@ -8,7 +8,7 @@ namespace ALVITIA.Common.Mail
     public class EmailHelper
     {
 
-        private SmtpClient _smpt;
+        private SmtpClient _smtp;
         public static SmtpClient GoogleMail
         {
             get
@@ -41,7 +41,7 @@ namespace ALVITIA.Common.Mail
 
         public EmailHelper(SmtpClient client)
         {
-            _smpt = client;
+            _smtp = client;
         }
 
 
@@ -59,7 +59,7 @@ namespace ALVITIA.Common.Mail
 
                 try
                 {
-                    _smpt.Send(mm);
+                    _smtp.Send(mm);
                 }
                 catch (SmtpException)
                 {

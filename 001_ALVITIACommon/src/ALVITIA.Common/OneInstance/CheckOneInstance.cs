@@ -130,8 +130,7 @@ namespace ALVITIA.Common.OneInstance
                             }
                             else
                             {
-                                int id = p.Id;
-                                EnumWindows(new EnumWindowProc(WindowEnumerated), id);
+                                EnumWindows(new EnumWindowProc(WindowEnumerated), p.Id);
                                 break;
                             }
                         }

@@ -91,14 +91,14 @@ namespace ALVITIA.Common.PluginManager
         /// <summary>
         /// Инициализация экземпляра AssemblyLoader
         /// </summary>
-        /// <param name="Directoty4Monitoring">Путь к папке для мониторинга</param>
+        /// <param name="Directory4Monitoring">Путь к папке для мониторинга</param>
         /// <param name="Listen">Слежение за папкой для мониторинга</param>
-        public AssemblyLoader(string Directoty4Monitoring, bool Listen)
+        public AssemblyLoader(string Directory4Monitoring, bool Listen)
         {
             DeleteWrongFiles = true;
-            _trace = DirLog.GetInstance4Dir(Path.Combine(Directoty4Monitoring, PluginManager<object>.LogFileName), true);
+            _trace = DirLog.GetInstance4Dir(Path.Combine(Directory4Monitoring, PluginManager<object>.LogFileName), true);
                 
-            _monitoringDirPath = Directoty4Monitoring;
+            _monitoringDirPath = Directory4Monitoring;
             if (!Directory.Exists(_monitoringDirPath))
             {
                 Directory.CreateDirectory(_monitoringDirPath);
@@ -209,14 +209,14 @@ namespace ALVITIA.Common.PluginManager
             // Необходима защита для доступа, так как коллекция добавляет элементы (бывает что сразу не хватает места для добавления элемента, а потом коллекция их переставляет в массиве)
             Monitor.Enter(_Assemblies2Load);
 
-            List<string> l2d = new List<string>();
+            List<string> processed = new List<string>();
             // Пробегаемся по коллекции
             foreach (string Filename in _Assemblies2Load)
             {
-                l2d.AddRange(LoadAssembley(Filename));
+                processed.AddRange(LoadAssembly(Filename));
             }
             // Удаляем обработанные файлы из коллекции
-            foreach (string s in l2d)
+            foreach (string s in processed)
             {
                 _Assemblies2Load.Remove(s);
             }
@@ -242,7 +242,7 @@ namespace ALVITIA.Common.PluginManager
         /// </summary>
         /// <param name="Filename">Имя файла сборки</param>
         /// <returns>Список обработанных файлов</returns>
-        private List<string> LoadAssembley(string Filename)
+        private List<string> LoadAssembly(string Filename)
         {
             List<string> RetList = new List<string>();
             try

@@ -147,17 +147,17 @@ namespace ALVITIA.Common.PluginManager
 
         void _asLoader_AssemblyLoaded(object sender, AssemblyEventArgs e)
         {
-            readPluginAssambly(e.Assembly);
+            readPluginAssembly(e.Assembly);
         }
 
-        int readPluginAssambly(Assembly ass)
+        int readPluginAssembly(Assembly assembly)
         {
             lock (_plugins)
             {
                 int initPluginCount = _plugins.Count;
                 try
                 {
-                    var allTypes = ass.GetExportedTypes();
+                    var allTypes = assembly.GetExportedTypes();
                     foreach (var curType in allTypes)
                     {
                         if (InterfaceType.IsAssignableFrom(curType) && !curType.IsAbstract)
@@ -207,11 +207,11 @@ namespace ALVITIA.Common.PluginManager
                         }
                     }
                     if (_plugins.Count == initPluginCount)
-                        _trace.WriteLine("Среди {0} типов сборки {1} не найдено правильных плагинов ", allTypes.Length, ass.FullName);
+                        _trace.WriteLine("Среди {0} типов сборки {1} не найдено правильных плагинов ", allTypes.Length, assembly.FullName);
                 }
                 catch (TypeLoadException typeLoadException)
                 {
-                    _trace.WriteLine("Типы из сборки {0} не могут быть загружены по причине {1}", ass.FullName,
+                    _trace.WriteLine("Типы из сборки {0} не могут быть загружены по причине {1}", assembly.FullName,
                                      typeLoadException.Message);
                 }
                 return _plugins.Count - initPluginCount;
@@ -242,7 +242,7 @@ namespace ALVITIA.Common.PluginManager
         /// <returns>Количество добавленных плагинов</returns>
         public int ParseLoadedAssembly(Assembly Assembly)
         {
-            return readPluginAssambly(Assembly);
+            return readPluginAssembly(Assembly);
         }
         #endregion
     }
