@@ -134,7 +134,7 @@ namespace ALVITIA.Common.Log
             //
             int readed;
             string line;
-            var passes = new List<LogPInfo>(60000);
+            var infos = new List<LogPInfo>(60000);
             do
             {
                 // время ищется только в начале строки: короткая строка не захватывает начало следующей
@@ -151,7 +151,7 @@ namespace ALVITIA.Common.Log
                         if (logPInfo != null)
                         {
                             logPInfo.ParseType(sb.ToString());
-                            passes.Add(logPInfo);
+                            infos.Add(logPInfo);
                         }
                         // ... и создадим новый буфер
                         sb = new StringBuilder(BUFFER_LEN);
@@ -171,7 +171,7 @@ namespace ALVITIA.Common.Log
                     if (line == null && logPInfo != null)
                     {
                         logPInfo.ParseType(sb.ToString());
-                        passes.Add(logPInfo);
+                        infos.Add(logPInfo);
                     }
                 }
                 sb.Append(lineReader.ReadToEnd());
@@ -183,9 +183,9 @@ namespace ALVITIA.Common.Log
             //
             var res = new List<LogPass>(8000);
             LogPass newPass = new LogPass();
-            for (int i = 0; i < passes.Count; i++)
+            for (int i = 0; i < infos.Count; i++)
             {
-                if (inTags.Exists(inTag => inTag.Tag == passes[i].Type && passes[i].Info.Contains(inTag.TextContains)))
+                if (inTags.Exists(inTag => inTag.Tag == infos[i].Type && infos[i].Info.Contains(inTag.TextContains)))
                 {
                     newPass = new LogPass();
                     res.Add(newPass);
@@ -195,7 +195,7 @@ namespace ALVITIA.Common.Log
                     newPass = new LogPass();
                     res.Add(newPass);
                 }
-                newPass.Add(passes[i]);
+                newPass.Add(infos[i]);
             }
             _date = new DateTime(1999, 12, 31);
             return res;
