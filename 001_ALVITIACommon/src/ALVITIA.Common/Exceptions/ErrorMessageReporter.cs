@@ -14,12 +14,12 @@ namespace ALVITIA.Common.Exceptions
         public string GetReportPart()
         {
             var resultBuilder = new StringBuilder();
-            var cpuTime = new TimeSpan(Environment.TickCount*10000L);
+            var upTime = new TimeSpan(Environment.TickCount * TimeSpan.TicksPerMillisecond);
             resultBuilder.AppendFormat("Версия ОС: {0}\n", Environment.OSVersion);
             resultBuilder.AppendFormat("Версия CLR: {0}\n", Environment.Version);
             resultBuilder.AppendFormat("Системная директория: {0}\n", Environment.SystemDirectory);
             resultBuilder.AppendFormat("Имя пользователя: {0}\n", Environment.UserName);
-            resultBuilder.AppendFormat("Рабочее время: {0}\n", cpuTime);
+            resultBuilder.AppendFormat("Рабочее время: {0}\n", upTime);
             resultBuilder.AppendFormat("Процессоров: {0}\n", Environment.ProcessorCount);
             resultBuilder.AppendFormat("AppData path: {0}\n", Environment.GetFolderPath(
                 Environment.SpecialFolder.ApplicationData));
@@ -206,16 +206,16 @@ namespace ALVITIA.Common.Exceptions
             if (sources != null)
             {
                 string description;
-                string used;
+                string part;
                 foreach (var source in sources)
                 {
                     description = source.ReportPartSourceName;
                     try
                     {
-                        used = source.GetReportPart();
-                        if (!string.IsNullOrEmpty(used))
+                        part = source.GetReportPart();
+                        if (!string.IsNullOrEmpty(part))
                         {
-                            result[description] = used;
+                            result[description] = part;
                         }
                     }
                     catch (Exception e)
