@@ -28,7 +28,7 @@ namespace Alvitia.Web.UI
             {
                 var user = authenticateServiceClient.GetUser(Token);
                 Utility.SetCookie(DateTime.Now.AddSeconds(Keys.AUTHENTICATE_COOKIE_TIMEOUT), Token);
-                Session["AuthenticateSession"] = user;
+                Session[Keys.AUTHENTICATE_SESSION] = user;
                 redirectUrl = Keys.AUTHENTICATE_SERVER + Keys.AUTHENTICATE_LOGINOUT_PAGE + "?ReturnUrl=" +
                               HttpUtility.UrlEncode(Request.Url.Scheme + "://" + Request.Url.Authority + "/Logout.aspx");
                 Response.Write(string.Format("Welcome To SSO !<br/>Token Id :{0}<br/>Account Id:{1}<br/>Mobile Phone:{2}<br/>Library Id:{3}<br/>Email:{4}<br/>Id Card:{5}<br/>Reader's Card:{6}<br/>Citizent Card:{7}<br/>Sign Up Date:{8}<br/>Last Login Ip:{9}<br/><a href='{10}'>Logout</a>",
@@ -73,7 +73,7 @@ namespace Alvitia.Web.UI
       {
         var user = authenticateServiceClient.GetUser(token);
         Utility.SetCookie(DateTime.Now.AddSeconds(Keys.AUTHENTICATE_COOKIE_TIMEOUT), token);
-        HttpContext.Current.Session["AuthenticateSession"] = user;
+        HttpContext.Current.Session[Keys.AUTHENTICATE_SESSION] = user;
         return true;
       }
       return false;
@@ -84,13 +84,13 @@ namespace Alvitia.Web.UI
     /// </summary>
     private static string GetToken()
     {
-      if (HttpContext.Current.Request.Cookies["AuthenticateCookie"] != null)
+      if (HttpContext.Current.Request.Cookies[Keys.AUTHENTICATE_COOKIE] != null)
       {
-        return HttpContext.Current.Request.Cookies["AuthenticateCookie"].Value;
+        return HttpContext.Current.Request.Cookies[Keys.AUTHENTICATE_COOKIE].Value;
       }
-      if (HttpContext.Current.Request.Params["Token"] != null)
+      if (HttpContext.Current.Request.Params[Keys.AUTHENTICATE_TOKEN] != null)
       {
-        return HttpContext.Current.Request.Params["Token"] ?? string.Empty;
+        return HttpContext.Current.Request.Params[Keys.AUTHENTICATE_TOKEN] ?? string.Empty;
       }
       return null;
     }
