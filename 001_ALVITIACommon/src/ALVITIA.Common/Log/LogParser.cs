@@ -5,6 +5,7 @@ namespace ALVITIA.Common.Log
     using System.Text;
     using System.Globalization;
     using System.IO;
+    using ALVITIA.Common.Log.Writer;
 
     /// <summary>
     /// Класс, реализующий парсинг логов сервера.
@@ -232,7 +233,7 @@ namespace ALVITIA.Common.Log
             }
             catch
             { }
-            using (var reader = new StreamReader(inPath, Encoding.GetEncoding(1251)))
+            using (var reader = new StreamReader(inPath, Encoding.GetEncoding(StreamsHolder.FileEncoding)))
             {
                 return Parse(reader, inTags);
             }

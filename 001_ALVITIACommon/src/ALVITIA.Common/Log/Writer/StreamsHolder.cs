@@ -13,7 +13,7 @@ namespace ALVITIA.Common.Log.Writer
     {
         private static readonly Dictionary<string, BaseWriter> _streams = new Dictionary<string, BaseWriter>();
         private const string Name = "Logger";
-        private const int FileEncoding = 1251;
+        internal const int FileEncoding = 1251;
         private const int LOG_CLOSE_INTERVAL = 60 * 30 * 1000;        // 30 минут
         private const int LOG_CLOSE_ACTIVE_INTERVAL = 60 * 15 * 1000; // 15 минут
         private const int LOG_MAXSIZE = 200; //200 MB
