@@ -348,9 +348,8 @@ namespace ALVITIA.Common.ImageCutter
                     return;
                 if (ClipAspect != 0)
                 {
-                    int tmpW = (int) (ClipAspect*_clipRect.MainRect.Height);
                     _clipRect.MainRect = new Rectangle(_clipRect.MainRect.Location,
-                                                       new Size(tmpW, _clipRect.MainRect.Height));
+                                                       new Size((int) (ClipAspect*_clipRect.MainRect.Height), _clipRect.MainRect.Height));
                 }
                 PositionClipRect();
                 Invalidate();
@@ -471,8 +470,7 @@ namespace ALVITIA.Common.ImageCutter
 
             if ((e.Button & MouseButtons.Left) == MouseButtons.Left && _moving.IsMoving)
             {
-                bool movingUl = _moving.MovingUl;
-                if (movingUl == false)
+                if (_moving.MovingUl == false)
                 {
                     Point pt = _thumb.AssertPointInThumb(e.Location);
 
