@@ -62,8 +62,7 @@ namespace ALVITIA.Common.Log.Writer
         {
             //length of the buffer will be added
             var length = new byte[_header_len];
-            var bufferLength = InBuffer.Length;
-            WriteNumber(length, bufferLength, _header_len);
+            WriteNumber(length, InBuffer.Length, _header_len);
 
             //write all bytes - length of bytes in header, buffer itself
             var stuff = new byte[length.Length + InBuffer.Length];

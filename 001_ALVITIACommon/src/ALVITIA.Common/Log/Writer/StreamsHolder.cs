@@ -127,12 +127,10 @@ namespace ALVITIA.Common.Log.Writer
             lock (_streams)
             {
                 // по копии: запись ошибки в журнал может добавить в словарь новый поток
-                var enumerator = new List<KeyValuePair<string, BaseWriter>>(_streams).GetEnumerator();
-                while (enumerator.MoveNext())
+                foreach (var kvp in new List<KeyValuePair<string, BaseWriter>>(_streams))
                 {
                     try
                     {
-                        var kvp = enumerator.Current;
                         kvp.Value.Flush();
                     }
                     catch (Exception ex)
