@@ -56,8 +56,7 @@ namespace ALVITIA.Common.Log.Writer
         }
         private static bool IsStreamActive(string inFilePath)
         {
-            System.DateTime lwt = new System.IO.FileInfo(inFilePath).LastWriteTime;
-            return (System.DateTime.Now - lwt).TotalMilliseconds < LOG_CLOSE_ACTIVE_INTERVAL;
+            return (System.DateTime.Now - new System.IO.FileInfo(inFilePath).LastWriteTime).TotalMilliseconds < LOG_CLOSE_ACTIVE_INTERVAL;
         }
         public static void CloseInactiveStreams()
         {
@@ -98,9 +97,7 @@ namespace ALVITIA.Common.Log.Writer
         {
             try
             {
-                System.IO.FileInfo fi = new System.IO.FileInfo(inFilepath);
-                long size = fi.Length;
-                return size >= LOG_MAXSIZE * 1048576;
+                return new System.IO.FileInfo(inFilepath).Length >= LOG_MAXSIZE * 1048576;
             }
             catch (Exception)
             { }
