@@ -217,12 +217,12 @@ namespace ALVITIA.Common.ImageCutter
       // Возвращает null если точка внутри прямоугольника и расчет невозможен.  
       public static Point? GetPointOnEdge(Point pt, Rectangle rect)
       {
-        var r = GetCenter(rect);
+        var center = GetCenter(rect);
         return
-       GetIntersection(rect.Location, new Point(rect.Right, rect.Top), r, pt)
-       ?? GetIntersection(new Point(rect.Right, rect.Top), new Point(rect.Right, rect.Bottom), r, pt)
-       ?? GetIntersection(new Point(rect.Right, rect.Bottom), new Point(rect.Left, rect.Bottom), r, pt)
-       ?? GetIntersection(new Point(rect.Left, rect.Bottom), new Point(rect.Left, rect.Top), r, pt);
+       GetIntersection(rect.Location, new Point(rect.Right, rect.Top), center, pt)
+       ?? GetIntersection(new Point(rect.Right, rect.Top), new Point(rect.Right, rect.Bottom), center, pt)
+       ?? GetIntersection(new Point(rect.Right, rect.Bottom), new Point(rect.Left, rect.Bottom), center, pt)
+       ?? GetIntersection(new Point(rect.Left, rect.Bottom), new Point(rect.Left, rect.Top), center, pt);
       }
 
       // Находит пересечение двух отрезков (каждый определен двумя точками) и возвращает точку пересечения.
