@@ -22,16 +22,16 @@ namespace ALVITIA.Common
         /// <returns></returns>
         public static List<EnumView> Create(Type typeOfEnum)
         {
-            var c = new LocalizedEnumConverter(typeOfEnum);
+            var converter = new LocalizedEnumConverter(typeOfEnum);
             var list = new List<EnumView>();
 
             foreach (var value in Enum.GetValues(typeOfEnum))
             {
-                var v = new EnumView();
-                v.Id = Convert.ToInt32(value);
-                v.Value = value;
-                v.Caption = c.ConvertToString(value);
-                list.Add(v);
+                var view = new EnumView();
+                view.Id = Convert.ToInt32(value);
+                view.Value = value;
+                view.Caption = converter.ConvertToString(value);
+                list.Add(view);
             }
             return list;
         }
@@ -45,13 +45,13 @@ namespace ALVITIA.Common
 
         public static string GetCaption(object enumValue)
         {
-            var c = new LocalizedEnumConverter(enumValue.GetType());
+            var converter = new LocalizedEnumConverter(enumValue.GetType());
             if (_captions.ContainsKey(enumValue))
             {
                 return _captions[enumValue];
             }
 
-            var value = c.ConvertToString(enumValue);
+            var value = converter.ConvertToString(enumValue);
             _captions.Add(enumValue, value);
 
             return value;
