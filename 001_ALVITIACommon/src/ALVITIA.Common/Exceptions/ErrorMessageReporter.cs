@@ -185,10 +185,10 @@ namespace ALVITIA.Common.Exceptions
             {
                 if (customSources != null)
                 {
-                    var l = new List<IReportPartSource>();
-                    l.AddRange(customSources);
-                    l.AddRange(DataSources);
-                    sources = l;
+                    var allSources = new List<IReportPartSource>();
+                    allSources.AddRange(customSources);
+                    allSources.AddRange(DataSources);
+                    sources = allSources;
                 }
                 else
                 {
