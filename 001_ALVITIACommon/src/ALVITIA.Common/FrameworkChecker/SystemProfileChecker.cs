@@ -249,8 +249,7 @@ namespace ALVITIA.Common.FrameworkChecker
                 throw new ArgumentNullException("resourceName");
             }
 
-            Assembly a = Assembly.GetEntryAssembly();
-            Stream fileStream = a.GetManifestResourceStream(resourceName);
+            Stream fileStream = Assembly.GetEntryAssembly().GetManifestResourceStream(resourceName);
             if (fileStream == null)
             {
                 throw new ArgumentException("Неверное имя ресурся resourceName");
