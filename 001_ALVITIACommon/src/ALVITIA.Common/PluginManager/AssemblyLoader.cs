@@ -300,9 +300,7 @@ namespace ALVITIA.Common.PluginManager
         public void ReadExistAssemlies()
         {
             _trace.WriteLine("Постановка в очередь загрузки всех сборок, уже лежащих в директории плагинов");
-            DirectoryInfo d = new DirectoryInfo(_monitoringDirPath);
-            FileInfo[] files = d.GetFiles("*.dll");
-            foreach (FileInfo file in files)
+            foreach (FileInfo file in new DirectoryInfo(_monitoringDirPath).GetFiles("*.dll"))
             {
                 Monitor.Enter(_Assemblies2Load);
                 if (!_Assemblies2Load.Contains(file.FullName))
