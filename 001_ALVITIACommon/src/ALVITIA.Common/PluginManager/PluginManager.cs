@@ -172,8 +172,7 @@ namespace ALVITIA.Common.PluginManager
                                 T newInstance = null;
                                 if (null != RequestCreateInstance)
                                 {
-                                    var evList = RequestCreateInstance.GetInvocationList();
-                                    foreach (var ev in evList)
+                                    foreach (var ev in RequestCreateInstance.GetInvocationList())
                                     {
                                         var curSubs = ev as InitTypeInstanceDel<T>;
                                         if (null != curSubs)
