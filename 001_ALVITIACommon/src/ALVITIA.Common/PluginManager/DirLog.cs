@@ -128,12 +128,12 @@ namespace ALVITIA.Common.PluginManager
 
         private string formatMessage(string Value)
         {
-            string prefix = "";
+            string message = "";
             if (_needTimeStamp)
-                prefix += String.Format("Trd_{2:00} {0}: {1}", DateTime.Now.ToString(_timeStampFormat), Value, Thread.CurrentThread.ManagedThreadId);
+                message += String.Format("Trd_{2:00} {0}: {1}", DateTime.Now.ToString(_timeStampFormat), Value, Thread.CurrentThread.ManagedThreadId);
             else
-                prefix += Value;
-            return prefix;
+                message += Value;
+            return message;
         }
 
         #endregion
